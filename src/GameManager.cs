@@ -220,9 +220,9 @@ public class GameManager : BaseManager {
 			}
 		}
 
-		// The lock on the stairs is only drawn, not saved, so it is rebuilt here. On a boss floor
-		// there are no stairs and First() would throw if the key is not held.
-		if (!_haveKey) {
+		// The lock on the stairs is only drawn, not saved, so it is rebuilt here. A boss floor has
+		// no stairs, so no lock is drawn there.
+		if (!_haveKey && _currentLevel != _currentEpisode.BossDepth) {
 			UnitModel stairModel = _tiles.Where(o => o.GetComponent<Tile>().Model != null && o.GetComponent<Tile>().Model.Key.ToLower().Equals("stairs")).ToList().First().GetComponent<Tile>().Model;
 			tk2dSprite sprite = (Instantiate(PrefabManager.Instance.UnitSprite) as GameObject).GetComponent<tk2dSprite>();
 			Tile tile = TileWithModel(stairModel);
@@ -1354,10 +1354,11 @@ public class GameManager : BaseManager {
 		}
 		if (hero.Health <= 0) {
 			DoHeroDeath(hero as HeroModel);
+		} else {
+			// DoHeroDeath already checks for defeat; a living hero still has the whole party
+			// checked.
+			CheckHeroDeathDefeatCondition();
 		}
-	
-		// Also run when the hero lived, since the check counts the whole party.
-		CheckHeroDeathDefeatCondition();
 		CheckCompletedQuests();
 		// The tutorial waits for the battle dialog to close.
 		while (_battleDialog != null) {
@@ -1552,6 +1553,7 @@ public class GameManager : BaseManager {
 			DialogDefeat defeatDialog = (Instantiate(PrefabManager.Instance.DefeatDialog) as GameObject).GetComponent<DialogDefeat>();
 			defeatDialog.SetScore(CalculateScore(false), _heroesRescued, _monstersKilled, _questsCompleted, _timeRemaining);
 			defeatDialog.Setup(_currentEpisodeNumber);
+			defeatDialog.Navigating += new EventHandler<NavigationArgs>(HandleNavigation);
 			defeatDialog.Message = "DEFEAT_OUT_OF_TURNS".Localized();
 			gameObject.GetComponent<AudioSource>().Stop();
 			this.PlaySound(PrefabManager.Instance.DefeatSting, 1f);
@@ -1581,6 +1583,7 @@ public class GameManager : BaseManager {
 			DialogDefeat defeatDialog = (Instantiate(PrefabManager.Instance.DefeatDialog) as GameObject).GetComponent<DialogDefeat>();
 			defeatDialog.SetScore(CalculateScore(false), _heroesRescued, _monstersKilled, _questsCompleted, _timeRemaining);
 			defeatDialog.Setup(_currentEpisodeNumber);
+			defeatDialog.Navigating += new EventHandler<NavigationArgs>(HandleNavigation);
 			defeatDialog.Message = "DEFEAT_PERISHED".Localized();
 			gameObject.GetComponent<AudioSource>().Stop();
 
@@ -2124,7 +2127,8 @@ public class GameManager : BaseManager {
 	// VolatileSlimeRevealed
 	// -------------------------------------------------------------------------------
 	public void VolatileSlimeRevealed(VolatileSlimeModel slime) {
-		foreach (UnitModel model in _party) {
+		// Works on a copy because damage can remove heroes from _party during the loop.
+		foreach (UnitModel model in _party.ToList()) {
 			model.TakeDamage(slime, slime.AbilityDamageAmount);
 			
 			PartyMember member = PartyMemberWithModel(model);

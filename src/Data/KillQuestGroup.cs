@@ -1,0 +1,10 @@
+using System.Linq;
+
+/// <summary>
+/// Done when every monster of the group is dead.
+/// </summary>
+public class KillQuestGroup : QuestGroup {
+	public override bool IsCompletionRequirementMet() {
+		return Units.Count > 0 && Units.All(o => o.Health <= 0);
+	}
+}

@@ -1,0 +1,5 @@
+public class CorrosiveSlimeModel : MonsterModel {
+	protected override void OnDied() {
+		GameManager.Instance.CorrosiveSlimeKilled(this);
+	}
+}

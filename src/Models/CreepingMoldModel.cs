@@ -1,0 +1,5 @@
+public class CreepingMoldModel : MonsterModel {
+	protected override int BonusDamage() {
+		return GameManager.Instance.CreepingMoldBonusDamage();
+	}
+}

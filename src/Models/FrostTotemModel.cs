@@ -1,0 +1,5 @@
+public class FrostTotemModel : MonsterModel {
+	public override void RevealedBy(UnitModel hero) {
+		GameManager.Instance.TotemRevealed(this);
+	}
+}

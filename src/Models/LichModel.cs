@@ -1,0 +1,7 @@
+public class LichModel : MonsterModel {
+	public int AbilityAmount;
+
+	protected override void OnDamaged() {
+		GameManager.Instance.LichDamaged(this);
+	}
+}

@@ -1,0 +1,5 @@
+public class OrcShamanModel : MonsterModel {
+	protected override void OnDied() {
+		GameManager.Instance.ShamanDied(this);
+	}
+}

@@ -1,0 +1,5 @@
+public class PirateModel : HeroModel {
+	public override void OnKill(MonsterModel monster) {
+		GameManager.Instance.PirateKilledEnemy(this);
+	}
+}

@@ -1,0 +1,5 @@
+public class SeamanModel : HeroModel {
+	public override void OnRescue() {
+		GameManager.Instance.SailorRescued(this);
+	}
+}

@@ -1,0 +1,5 @@
+public class SirenModel : MonsterModel {
+	public override void RevealedBy(UnitModel hero) {
+		GameManager.Instance.SirenRevealed(this, hero);
+	}
+}

@@ -1,0 +1,3 @@
+public class SkeletonKingModel : MonsterModel {
+	public int AbilityAmount;
+}

@@ -1,0 +1,5 @@
+public class SkeletonModel : MonsterModel {
+	public override void OnTap() {
+		GameManager.Instance.SkeletonTapped(this);
+	}
+}

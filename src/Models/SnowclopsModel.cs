@@ -1,0 +1,7 @@
+public class SnowclopsModel : MonsterModel {
+	public int AbilityDamageAmount;
+
+	public override void RevealedBy(UnitModel hero) {
+		GameManager.Instance.SnowclopsRevealed(this);
+	}
+}

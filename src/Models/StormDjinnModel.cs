@@ -1,0 +1,5 @@
+public class StormDjinnModel : MonsterModel {
+	protected override void OnDamaged() {
+		GameManager.Instance.StormDjinnDamaged(this);
+	}
+}

@@ -1,0 +1,7 @@
+public class ZombieModel : MonsterModel {
+	public int AbilityDamageAmount;
+
+	protected override void OnDied() {
+		GameManager.Instance.ZombieDied(this);
+	}
+}
