@@ -127,7 +127,12 @@ namespace UnityEngine {
 	}
 
 	public class Mesh : Object {
-		public Vector3[] vertices = new Vector3[0];
+		Vector3[] _vertices = new Vector3[0];
+
+		public Vector3[] vertices {
+			get { return (Vector3[])_vertices.Clone(); }
+			set { _vertices = (Vector3[])value.Clone(); }
+		}
 	}
 
 	public class MeshFilter : Component {

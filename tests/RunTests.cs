@@ -1,0 +1,146 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class RunTests : GameTest {
+	/// <summary>
+	/// Starts with every tutorial already seen, so no tutorial covers the dialog under test.
+	/// </summary>
+	void Begin(int seed, int episode = 0, string pref = null) {
+		PlayerPrefs.FilePath = PrefsFile;
+		foreach (FieldInfo f in typeof(Constants).GetFields().Where(f => f.Name.StartsWith("TUTORIAL_"))) {
+			PlayerPrefs.SetInt((string)f.GetValue(null), 1);
+		}
+		if (pref != null) {
+			PlayerPrefs.SetInt(pref, 1);
+		}
+		PlayerPrefs.Save();
+		Start(episode, false, seed);
+	}
+
+	int EmptyTile() {
+		return Tiles.FindIndex(t => t.Model == null && !t.IsRevealed);
+	}
+
+	DialogDefeat EndDialog() {
+		return Dialogs<DialogDefeat>().Single();
+	}
+
+	[Fact]
+	public void KillingTheBossWinsUnlocksThenStartsTheNextEpisode() {
+		Begin(5);
+		Do("send DebugLastFloor");
+		int boss = TileWith(m => m.Key == "goblin warlord");
+		Tiles[boss].Model.Health = 1;
+		Do("tile " + boss);
+		Do("tile " + boss);
+		Do("AttackButton");
+		Assert.Equal("New episode unlocked!", Dialogs<UnlockDialog>().Single().NameText.text);
+		Do("OkButton");
+		Assert.True(EndDialog().IsVictory);
+		int score = (int)((Constants.MONSTER_KILLED + Constants.TURN_REMAINING) * 1.5f);
+		Assert.Equal("Score: " + score, EndDialog().ScoreText.text);
+		Assert.Contains("score " + score + " to leaderboard_episode_1", Social.Reports);
+		Do("NextButton");
+		Assert.Equal(1, Get<int>("_currentEpisodeNumber"));
+		Assert.Empty(Dialogs<DialogDefeat>());
+	}
+
+	[Fact]
+	public void OutOfTurnsOrHeroesLosesThenRetryOrMainMenu() {
+		Begin(2, 1);
+		Do("send DebugDefeat");
+		Do("tile " + EmptyTile());
+		Assert.Equal("You ran out of turns.", EndDialog().MessageText.text);
+		Assert.Equal("Score: 0", EndDialog().ScoreText.text);
+		Assert.False(EndDialog().NextButton.gameObject.activeSelf);
+		Do("RetryButton");
+		Assert.Empty(Dialogs<DialogDefeat>());
+		Assert.Equal(1, Get<int>("_currentEpisodeNumber"));
+		Assert.Equal(Constants.TURNS_GIVEN, TurnsLeft);
+		int slime = EmptyTile();
+		Place<VolatileSlimeModel>(slime, "volatile slime").AbilityDamageAmount = 99;
+		Do("tile " + slime);
+		Assert.Equal("Your whole party has perished.", EndDialog().MessageText.text);
+		Do("MainMenuButton");
+		Assert.False(Program.Running);
+	}
+
+	[Fact]
+	public void ASideQuestReachingItsGoalUnlocksItsRewardForTheNextRun() {
+		PlayerPrefs.FilePath = PrefsFile;
+		Assert.False(SaveManager.Instance.AddCompletedQuestCountForQuestWithKey("druid", 4, 0));
+		PlayerPrefs.Save();
+		Begin(3);
+		int druid = EmptyTile();
+		Place<DruidModel>(druid, "druid");
+		Do("send DebugDefeat");
+		Do("tile " + druid);
+		Assert.Equal("Circle of Life", Dialogs<UnlockDialog>().Single().NameText.text);
+		Assert.Contains("progress 100 on achievement_circle_of_life", Social.Reports);
+		Begin(3);
+		Assert.All(Party, h => Assert.Equal(Data.Instance.ModelByKey(h.Key).MaxHealth + 2, h.MaxHealth));
+	}
+
+	[Fact]
+	public void OptionsToggleSoundAndMusicResumeAndLeave() {
+		Begin(4);
+		AudioSource music = Game.GetComponent<AudioSource>();
+		Do("escape");
+		Assert.Empty(Dialogs<OptionsDialog>());
+		Do("OkButton");
+		Do("escape");
+		Assert.False(music.isPlaying);
+		Do("MusicButton");
+		Assert.True(music.isPlaying);
+		Assert.Equal(1, PlayerPrefs.GetInt(Constants.PREF_MUSIC));
+		Do("MusicButton");
+		Assert.False(music.isPlaying);
+		Do("SoundButton");
+		Assert.Equal(0, PlayerPrefs.GetInt(Constants.PREF_SOUND, 1));
+		Do("ResumeButton");
+		Assert.Empty(Dialogs<OptionsDialog>());
+		Do("options");
+		Do("MainMenuButton");
+		Assert.False(Program.Running);
+	}
+
+	[Fact]
+	public void DebugCommandsSetTurnsHealGoToTheBossFloorAndLose() {
+		Begin(6);
+		Do("tile " + EmptyTile());
+		Do("send DebugSetTurns");
+		Assert.Equal(99, TurnsLeft);
+		Party[0].Health = 1;
+		Do("send DebugHealAll");
+		Assert.Equal(Party[0].MaxHealth, Party[0].Health);
+		Do("send DebugLastFloor");
+		Assert.Equal(Data.Instance.LevelModels[0].BossDepth, Game.GetCurrentDepth());
+		Assert.DoesNotContain(Tiles, t => t.Model is StairModel);
+		Assert.Contains(Game.QuestCards, c => c.GetModel().Name == "Goblin Warlord");
+		Do("send DebugDefeat");
+		Do("tile " + EmptyTile());
+		Assert.Equal("You ran out of turns.", EndDialog().MessageText.text);
+	}
+
+	[Fact]
+	public void DebugVictoryThenWipeAndRestart() {
+		Begin(7);
+		Do("send DebugVictory");
+		Do("OkButton");
+		Assert.True(EndDialog().IsVictory);
+		Do("send DebugWipeAndRestart");
+		Assert.False(Program.Running);
+		Assert.True(SaveManager.Instance.UnlockLevel(1));
+	}
+
+	[Fact]
+	public void MusicPlaysWhenItsPrefIsOnAndStops() {
+		Begin(8, 0, Constants.PREF_MUSIC);
+		AudioSource music = Game.GetComponent<AudioSource>();
+		Assert.True(music.isPlaying);
+		Game.StartMusic(false);
+		Assert.False(music.isPlaying);
+	}
+}
