@@ -134,7 +134,7 @@ public static class Program {
 		if (game == null) {
 			return "(no game scene)";
 		}
-		s.AppendLine("Turns left: " + game.TimerText.text);
+		s.AppendLine("Floor " + (game.GetCurrentDepth() + 1) + "  Turns left: " + game.TimerText.text);
 		s.Append("Quests:");
 		foreach (QuestCard card in game.QuestCards.Where(c => c.GetModel() != null)) {
 			s.Append(" [" + card.GetModel().Name + (card.DoneMark.activeSelf ? " done" : string.Empty) + (card.IsValid ? string.Empty : " invalid") + "]");
@@ -153,6 +153,9 @@ public static class Program {
 			s.Append(" [" + (hero == game.CurrentLeader ? "*" : string.Empty) + hero.Name + " " + hero.Health + "/" + hero.MaxHealth + " atk " + hero.Attack + "]");
 		}
 		s.AppendLine();
+		if (!string.IsNullOrEmpty(HeroSpeech.Instance.MessageText.text)) {
+			s.AppendLine("Speech at x " + HeroSpeech.Instance.transform.position.x + ": \"" + HeroSpeech.Instance.MessageText.text + "\"");
+		}
 		foreach (BaseDialog dialog in Find<BaseDialog>()) {
 			s.Append("Dialog " + dialog.GetType().Name + ":");
 			foreach (tk2dTextMesh text in dialog.GetComponentsInChildren<tk2dTextMesh>().Where(t => !string.IsNullOrEmpty(t.text))) {
@@ -181,6 +184,8 @@ public static class Program {
 		string cell = model.Name;
 		if (model.UnitType == UnitTypeEnum.Hero || model.UnitType == UnitTypeEnum.Monster) {
 			cell += " " + model.Health;
+		} else if (model is StairModel && !Game._haveKey) {
+			cell += " locked";
 		}
 		if (tile.Unit.GetComponent<tk2dSprite>().color.r < 1f) {
 			cell = "(" + cell + ")";

@@ -7,17 +7,7 @@ using UnityEngine;
 
 namespace Holoville.HOTween {
 	public enum EaseType {
-		Linear,
-		EaseInSine, EaseOutSine, EaseInOutSine,
-		EaseInQuad, EaseOutQuad, EaseInOutQuad,
-		EaseInCubic, EaseOutCubic, EaseInOutCubic,
-		EaseInQuart, EaseOutQuart, EaseInOutQuart,
-		EaseInQuint, EaseOutQuint, EaseInOutQuint,
-		EaseInExpo, EaseOutExpo, EaseInOutExpo,
-		EaseInCirc, EaseOutCirc, EaseInOutCirc,
-		EaseInElastic, EaseOutElastic, EaseInOutElastic,
-		EaseInBack, EaseOutBack, EaseInOutBack,
-		EaseInBounce, EaseOutBounce, EaseInOutBounce
+		EaseInOutQuint
 	}
 
 	public static class TweenDelegate {
@@ -27,8 +17,6 @@ namespace Holoville.HOTween {
 	public class TweenParms {
 		internal readonly List<KeyValuePair<string, object>> _props = new List<KeyValuePair<string, object>>();
 		internal TweenDelegate.TweenCallback _onComplete;
-		internal EaseType _ease = EaseType.EaseOutQuad;
-		internal float _delay;
 
 		public TweenParms Prop(string propName, object endVal) {
 			_props.Add(new KeyValuePair<string, object>(propName, endVal));
@@ -37,16 +25,6 @@ namespace Holoville.HOTween {
 
 		public TweenParms OnComplete(TweenDelegate.TweenCallback function) {
 			_onComplete = function;
-			return this;
-		}
-
-		public TweenParms Ease(EaseType easeType) {
-			_ease = easeType;
-			return this;
-		}
-
-		public TweenParms Delay(float delay) {
-			_delay = delay;
 			return this;
 		}
 	}
@@ -65,7 +43,6 @@ namespace Holoville.HOTween {
 			_target = target;
 			_duration = duration;
 			_parms = parms;
-			easeType = parms._ease;
 			Type type = target.GetType();
 			foreach (KeyValuePair<string, object> prop in parms._props) {
 				MemberInfo member = (MemberInfo)type.GetProperty(prop.Key) ?? type.GetField(prop.Key);
@@ -81,13 +58,10 @@ namespace Holoville.HOTween {
 				return false;
 			}
 			_elapsed += deltaTime;
-			if (_elapsed < _parms._delay) {
-				return true;
-			}
 			if (_from == null) {
 				_from = _members.ConvertAll(Get);
 			}
-			float k = _duration <= 0 ? 1 : Mathf.Clamp01((_elapsed - _parms._delay) / _duration);
+			float k = _duration <= 0 ? 1 : Math.Clamp(_elapsed / _duration, 0f, 1f);
 			for (int i = 0; i < _members.Count; i++) {
 				Set(_members[i], Lerp(_from[i], _parms._props[i].Value, k));
 			}
@@ -113,11 +87,12 @@ namespace Holoville.HOTween {
 		static object Lerp(object from, object to, float k) {
 			switch (from) {
 				case float f:
-					return Mathf.Lerp(f, Convert.ToSingle(to), k);
+					return f + (Convert.ToSingle(to) - f) * k;
 				case Vector3 v:
-					return Vector3.Lerp(v, (Vector3)to, k);
+					return v + ((Vector3)to - v) * k;
 				case Color c:
-					return Color.Lerp(c, (Color)to, k);
+					Color e = (Color)to;
+					return new Color(c.r + (e.r - c.r) * k, c.g + (e.g - c.g) * k, c.b + (e.b - c.b) * k, c.a + (e.a - c.a) * k);
 				default:
 					throw new NotSupportedException("Cannot tween a " + from?.GetType().Name);
 			}
@@ -131,10 +106,6 @@ namespace Holoville.HOTween {
 			Tweener tweener = new Tweener(target, duration, parms);
 			_tweens.Add(tweener);
 			return tweener;
-		}
-
-		public static Tweener To(object target, float duration, string propName, object endVal) {
-			return To(target, duration, new TweenParms().Prop(propName, endVal));
 		}
 
 		internal static void Step(float deltaTime) {

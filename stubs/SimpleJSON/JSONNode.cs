@@ -1,6 +1,5 @@
 // Stand-in for the SimpleJSON library: a lenient JSON node over System.Text.Json. Reading a missing key or index
 // gives an empty node; writing through it creates the objects and arrays on the way.
-using System.Collections.Generic;
 using System.Globalization;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -38,21 +37,7 @@ namespace SimpleJSON {
 
 		public int Count { get { return _node is JsonArray a ? a.Count : _node is JsonObject o ? o.Count : 0; } }
 
-		public IEnumerable<string> Keys {
-			get {
-				var keys = new List<string>();
-				if (_node is JsonObject o) {
-					foreach (KeyValuePair<string, JsonNode> pair in o) {
-						keys.Add(pair.Key);
-					}
-				}
-				return keys;
-			}
-		}
-
 		public int AsInt { get { return (int)Number; } set { Set(JsonValue.Create(value)); } }
-
-		public float AsFloat { get { return (float)Number; } set { Set(JsonValue.Create(value)); } }
 
 		public bool AsBool { get { return bool.TryParse(Text, out bool b) ? b : Number != 0; } set { Set(JsonValue.Create(value)); } }
 

@@ -9,7 +9,7 @@ namespace UnityEngine {
 	public static class EngineLoop {
 		static readonly List<GameObject> _objects = new List<GameObject>();
 		static readonly List<Coroutine> _coroutines = new List<Coroutine>();
-		static readonly List<KeyValuePair<Object, double>> _doomed = new List<KeyValuePair<Object, double>>();
+		static readonly List<Object> _doomed = new List<Object>();
 		static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
 		internal static int FrameCount;
 		internal static double Now;
@@ -38,12 +38,9 @@ namespace UnityEngine {
 			_coroutines.RemoveAll(c => c.IsDone);
 			Holoville.HOTween.HOTween.Step(deltaTime);
 			for (int i = 0; i < _doomed.Count; i++) {
-				if (_doomed[i].Value <= Now + 1e-5) {
-					Object obj = _doomed[i].Key;
-					_doomed.RemoveAt(i--);
-					DestroyNow(obj, true);
-				}
+				DestroyNow(_doomed[i], true);
 			}
+			_doomed.Clear();
 		}
 
 		public static void Reset() {
@@ -93,7 +90,7 @@ namespace UnityEngine {
 		}
 
 		static bool Runs(MonoBehaviour mb) {
-			return !mb._destroyed && mb._awoken && mb.enabled && mb.gameObject.activeInHierarchy;
+			return !mb._destroyed && mb._awoken && mb.gameObject.activeInHierarchy;
 		}
 
 		internal static void Register(GameObject go) {
@@ -112,8 +109,8 @@ namespace UnityEngine {
 			}
 		}
 
-		internal static void Doom(Object obj, float delay) {
-			_doomed.Add(new KeyValuePair<Object, double>(obj, Now + delay));
+		internal static void Doom(Object obj) {
+			_doomed.Add(obj);
 		}
 
 		internal static void Awake(MonoBehaviour mb) {
@@ -128,7 +125,7 @@ namespace UnityEngine {
 			}
 			foreach (MonoBehaviour mb in go.GetComponentsInChildren<MonoBehaviour>(true)) {
 				if (!active) {
-					mb.StopAllCoroutines();
+					StopCoroutines(mb);
 				} else if (!mb._awoken && mb.gameObject.activeInHierarchy) {
 					Awake(mb);
 				}
@@ -140,7 +137,7 @@ namespace UnityEngine {
 				return;
 			}
 			if (obj is GameObject go) {
-				foreach (Transform child in go.transform) {
+				foreach (Transform child in go.transform._children.ToArray()) {
 					DestroyNow(child.gameObject, messages);
 				}
 				foreach (Component c in go._components.ToArray()) {
@@ -196,13 +193,13 @@ namespace UnityEngine {
 	}
 
 	public enum RuntimePlatform {
-		OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer, LinuxEditor
+		IPhonePlayer, Android, LinuxPlayer
 	}
 
 	public static class Application {
 		static readonly Dictionary<int, Action> _scenes = new Dictionary<int, Action>();
 
-		public static RuntimePlatform platform { get; set; } = OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+		public static RuntimePlatform platform { get; } = RuntimePlatform.LinuxPlayer;
 
 		public static void RegisterScene(int index, Action build) {
 			_scenes[index] = build;

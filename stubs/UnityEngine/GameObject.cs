@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's GameObject and Transform: components, activation and the parent/child tree
 // (translation only: no rotation, scale does not affect children's positions).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -11,9 +10,6 @@ namespace UnityEngine {
 		internal bool _keep;
 
 		public Transform transform { get; }
-
-		public GameObject() : this("New Game Object") {
-		}
 
 		public GameObject(string name) {
 			this.name = name;
@@ -62,20 +58,6 @@ namespace UnityEngine {
 			return default(T);
 		}
 
-		public Component GetComponent(Type type) {
-			foreach (Component c in _components) {
-				if (type.IsInstanceOfType(c)) {
-					return c;
-				}
-			}
-			return null;
-		}
-
-		public T GetComponentInChildren<T>() {
-			T[] found = GetComponentsInChildren<T>();
-			return found.Length > 0 ? found[0] : default(T);
-		}
-
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
 			var result = new List<T>();
 			Collect(this, includeInactive, result);
@@ -91,24 +73,24 @@ namespace UnityEngine {
 					result.Add(found);
 				}
 			}
-			foreach (Transform child in go.transform) {
+			foreach (Transform child in go.transform._children) {
 				Collect(child.gameObject, includeInactive, result);
 			}
 		}
 
-		public void SendMessage(string methodName, object value = null) {
+		public void SendMessage(string methodName) {
 			if (activeInHierarchy) {
 				foreach (Component c in _components.ToArray()) {
 					if (c is MonoBehaviour mb) {
-						EngineLoop.Call(mb, methodName, value);
+						EngineLoop.Call(mb, methodName);
 					}
 				}
 			}
 		}
 	}
 
-	public class Transform : Component, IEnumerable {
-		readonly List<Transform> _children = new List<Transform>();
+	public class Transform : Component {
+		internal readonly List<Transform> _children = new List<Transform>();
 		Transform _parent;
 
 		public Vector3 localPosition;
@@ -122,23 +104,20 @@ namespace UnityEngine {
 			set { localPosition = _parent == null ? value : value - _parent.position; }
 		}
 
-		public Transform parent { get { return _parent; } set { SetParent(value); } }
-
-		public Transform root { get { return _parent == null ? this : _parent.root; } }
+		public Transform parent {
+			get { return _parent; }
+			set {
+				Vector3 world = position;
+				bool was = gameObject.activeInHierarchy;
+				_parent?._children.Remove(this);
+				_parent = value;
+				value?._children.Add(this);
+				position = world;
+				EngineLoop.ActiveChanged(gameObject, was);
+			}
+		}
 
 		public int childCount { get { return _children.Count; } }
-
-		public void SetParent(Transform newParent, bool worldPositionStays = true) {
-			Vector3 world = position;
-			bool was = gameObject.activeInHierarchy;
-			_parent?._children.Remove(this);
-			_parent = newParent;
-			newParent?._children.Add(this);
-			if (worldPositionStays) {
-				position = world;
-			}
-			EngineLoop.ActiveChanged(gameObject, was);
-		}
 
 		internal void Detach() {
 			_parent?._children.Remove(this);
@@ -147,19 +126,6 @@ namespace UnityEngine {
 
 		public Transform GetChild(int index) {
 			return _children[index];
-		}
-
-		public Transform Find(string name) {
-			foreach (Transform child in _children) {
-				if (child.name == name) {
-					return child;
-				}
-			}
-			return null;
-		}
-
-		public IEnumerator GetEnumerator() {
-			return new List<Transform>(_children).GetEnumerator();
 		}
 	}
 }

@@ -9,7 +9,6 @@ namespace UnityEngine {
 	public static class PlayerPrefs {
 		class Store {
 			public Dictionary<string, int> Ints { get; set; } = new Dictionary<string, int>();
-			public Dictionary<string, float> Floats { get; set; } = new Dictionary<string, float>();
 			public Dictionary<string, string> Strings { get; set; } = new Dictionary<string, string>();
 		}
 
@@ -31,10 +30,6 @@ namespace UnityEngine {
 			return Data.Ints.TryGetValue(key, out int value) ? value : defaultValue;
 		}
 
-		public static float GetFloat(string key, float defaultValue = 0f) {
-			return Data.Floats.TryGetValue(key, out float value) ? value : defaultValue;
-		}
-
 		public static string GetString(string key, string defaultValue = "") {
 			return Data.Strings.TryGetValue(key, out string value) ? value : defaultValue;
 		}
@@ -44,28 +39,18 @@ namespace UnityEngine {
 			Data.Ints[key] = value;
 		}
 
-		public static void SetFloat(string key, float value) {
-			DeleteKey(key);
-			Data.Floats[key] = value;
-		}
-
 		public static void SetString(string key, string value) {
 			DeleteKey(key);
 			Data.Strings[key] = value;
 		}
 
 		public static bool HasKey(string key) {
-			return Data.Ints.ContainsKey(key) || Data.Floats.ContainsKey(key) || Data.Strings.ContainsKey(key);
+			return Data.Ints.ContainsKey(key) || Data.Strings.ContainsKey(key);
 		}
 
 		public static void DeleteKey(string key) {
 			Data.Ints.Remove(key);
-			Data.Floats.Remove(key);
 			Data.Strings.Remove(key);
-		}
-
-		public static void DeleteAll() {
-			_store = new Store();
 		}
 
 		public static void Save() {
@@ -76,7 +61,7 @@ namespace UnityEngine {
 	}
 
 	public enum KeyCode {
-		None, Backspace, Return, Escape, Space
+		Escape
 	}
 
 	public static class Input {
@@ -102,13 +87,13 @@ namespace UnityEngine {
 	public class AudioClip : Object {
 	}
 
-	public class AudioSource : Behaviour {
+	public class AudioSource : Component {
 		public static readonly List<string> Log = new List<string>();
 
 		public AudioClip clip;
 		[SerializeField] float _volume = 1f;
 
-		public float volume { get { return _volume; } set { _volume = Mathf.Clamp01(value); } }
+		public float volume { get { return _volume; } set { _volume = Math.Clamp(value, 0f, 1f); } }
 
 		public bool isPlaying { get; private set; }
 

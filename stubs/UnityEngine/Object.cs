@@ -25,10 +25,6 @@ namespace UnityEngine {
 			return !(a == b);
 		}
 
-		public static implicit operator bool(Object o) {
-			return !IsNull(o);
-		}
-
 		static bool IsNull(Object o) {
 			return ReferenceEquals(o, null) || o._destroyed;
 		}
@@ -39,10 +35,6 @@ namespace UnityEngine {
 
 		public override int GetHashCode() {
 			return base.GetHashCode();
-		}
-
-		public static T Instantiate<T>(T original) where T : Object {
-			return (T)Instantiate((Object)original);
 		}
 
 		public static Object Instantiate(Object original) {
@@ -68,16 +60,16 @@ namespace UnityEngine {
 			go._active = source.activeSelf;
 			map[source] = go;
 			map[source.transform] = go.transform;
-			go.transform.localPosition = source.transform.localPosition;
 			go.transform.localScale = source.transform.localScale;
 			foreach (Component c in source._components) {
 				if (!(c is Transform)) {
 					map[c] = go.Attach((Component)Activator.CreateInstance(c.GetType(), true));
 				}
 			}
-			foreach (Transform child in source.transform) {
-				CloneTree(child.gameObject, map).transform.SetParent(go.transform, false);
+			foreach (Transform child in source.transform._children) {
+				CloneTree(child.gameObject, map).transform.parent = go.transform;
 			}
+			go.transform.localPosition = source.transform.localPosition;
 			return go;
 		}
 
@@ -118,16 +110,16 @@ namespace UnityEngine {
 			return value;
 		}
 
-		public static void Destroy(Object obj, float t = 0f) {
+		public static void Destroy(Object obj) {
 			if (obj != null) {
-				EngineLoop.Doom(obj, t);
+				EngineLoop.Doom(obj);
 			}
 		}
 
 		public static void DontDestroyOnLoad(Object target) {
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
 			if (go != null) {
-				go.transform.root.gameObject._keep = true;
+				go._keep = true;
 			}
 		}
 	}
@@ -145,28 +137,12 @@ namespace UnityEngine {
 			return _go.GetComponent<T>();
 		}
 
-		public Component GetComponent(Type type) {
-			return _go.GetComponent(type);
-		}
-
-		public T GetComponentInChildren<T>() {
-			return _go.GetComponentInChildren<T>();
-		}
-
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
 			return _go.GetComponentsInChildren<T>(includeInactive);
 		}
-
-		public void SendMessage(string methodName, object value = null) {
-			_go.SendMessage(methodName, value);
-		}
 	}
 
-	public class Behaviour : Component {
-		public bool enabled = true;
-	}
-
-	public class MonoBehaviour : Behaviour {
+	public class MonoBehaviour : Component {
 		internal bool _awoken;
 		internal bool _started;
 
@@ -181,25 +157,12 @@ namespace UnityEngine {
 			return coroutine;
 		}
 
-		public void StopCoroutine(Coroutine routine) {
-			if (routine != null) {
-				routine.IsDone = true;
-			}
-		}
-
-		public void StopAllCoroutines() {
-			EngineLoop.StopCoroutines(this);
-		}
-
 		public static void print(object message) {
 			Debug.Log(message);
 		}
 	}
 
-	public class YieldInstruction {
-	}
-
-	public sealed class WaitForSeconds : YieldInstruction {
+	public sealed class WaitForSeconds {
 		internal readonly float _seconds;
 
 		public WaitForSeconds(float seconds) {
@@ -207,7 +170,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public sealed class Coroutine : YieldInstruction {
+	public sealed class Coroutine {
 		readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
 		internal readonly MonoBehaviour _owner;
 		internal bool IsDone;

@@ -8,7 +8,7 @@ public class tk2dBaseSprite : MonoBehaviour {
 	static readonly List<string> _spriteNames = new List<string>();
 
 	[SerializeField] int _spriteId = -1;
-	[SerializeField] Color _color = Color.white;
+	[SerializeField] Color _color = new Color(1, 1, 1, 1);
 
 	public int spriteId { get { return _spriteId; } set { _spriteId = value; } }
 
@@ -18,10 +18,6 @@ public class tk2dBaseSprite : MonoBehaviour {
 
 	public void SetSprite(string spriteName) {
 		_spriteId = GetSpriteIdByName(spriteName);
-	}
-
-	public void SetSprite(int newSpriteId) {
-		_spriteId = newSpriteId;
 	}
 
 	public int GetSpriteIdByName(string spriteName) {
@@ -61,13 +57,10 @@ public class tk2dFontData : UnityEngine.Object {
 
 public class tk2dTextMesh : MonoBehaviour {
 	[SerializeField] string _text = "";
-	[SerializeField] Color _color = Color.white;
 
 	public tk2dFontData font;
 
 	public string text { get { return _text; } set { _text = value; } }
-
-	public Color color { get { return _color; } set { _color = value; } }
 
 	public void Commit() {
 	}
@@ -75,17 +68,11 @@ public class tk2dTextMesh : MonoBehaviour {
 
 public class tk2dUIItem : MonoBehaviour {
 	public event Action OnDown;
-	public event Action OnRelease;
 	public event Action OnClick;
-	public event Action<tk2dUIItem> OnDownUIItem;
-	public event Action<tk2dUIItem> OnReleaseUIItem;
 	public event Action<tk2dUIItem> OnClickUIItem;
 
 	public void SimulateClick() {
 		OnDown?.Invoke();
-		OnDownUIItem?.Invoke(this);
-		OnRelease?.Invoke();
-		OnReleaseUIItem?.Invoke(this);
 		OnClick?.Invoke();
 		OnClickUIItem?.Invoke(this);
 	}
