@@ -12,7 +12,7 @@ using UnityEngine;
 /// </summary>
 public static class Program {
 	public const float FrameTime = 0.05f;
-	public const float SettleTime = 2.5f;
+	public const float SettleTime = 1.5f;
 	static bool _running = true;
 
 	public static void Main(string[] args) {

@@ -200,7 +200,7 @@ public class PartyTests : GameTest {
 		Do("tile " + tile);
 		Do("RestButton");
 		Assert.Single(EngineLoop.Objects, o => o.name == "FullScreenBlack(Clone)");
-		Run(3f);
+		Run(4f);
 		Assert.All(Party, h => Assert.Equal(h.MaxHealth, h.Health));
 		Assert.Equal(turns - Constants.TIME_TO_CAMP, TurnsLeft);
 		Assert.False(Tiles[tile].Unit.activeSelf);

@@ -59,6 +59,7 @@ public class RunTests : GameTest {
 		Assert.Empty(Dialogs<DialogDefeat>());
 		Assert.Equal(1, Get<int>("_currentEpisodeNumber"));
 		Assert.Equal(Constants.TURNS_GIVEN, TurnsLeft);
+		Run(2f);
 		int slime = EmptyTile();
 		Place<VolatileSlimeModel>(slime, "volatile slime").AbilityDamageAmount = 99;
 		Do("tile " + slime);
