@@ -50,11 +50,7 @@ namespace ExtensionMethods {
 			if (PlayerPrefs.GetInt(Constants.PREF_SOUND, 1) == 0) {
 				return;
 			}
-			AudioSource source = behaviour.GetComponent<AudioSource>();
-			if (source == null) {
-				source = behaviour.gameObject.AddComponent<AudioSource>();
-			}
-			source.PlayOneShot(clip, volume);
+			behaviour.GetComponent<AudioSource>().PlayOneShot(clip, volume);
 		}
 
 		public static void Shuffle<T>(this List<T> list) {

@@ -45,6 +45,7 @@ public class GameManager : BaseManager {
 	private LevelModel				_currentEpisode;
 
 	private bool					_isNavigating;
+	private bool					_isGameOver;
 
 	private List<GameObject>		_tiles;
 
@@ -310,9 +311,9 @@ public class GameManager : BaseManager {
 		json["_questsCompleted"].AsInt = _questsCompleted;
 		json["_monstersKilled"].AsInt = _monstersKilled;
 
-		// Before Reset has built a party there is nothing worth resuming, so only the counters are
-		// set and nothing is stored.
-		if (_party == null) {
+		// Before Reset has built a party, or once the run has ended, there is nothing worth
+		// resuming, so only the counters are set and nothing is stored.
+		if (_party == null || _isGameOver) {
 			return;
 		}
 
@@ -1539,6 +1540,7 @@ public class GameManager : BaseManager {
 		SocialWrapper.PostScore(CalculateScore(victory), _currentEpisode);
 
 		// Deleting the continue save makes a finished run impossible to resume.
+		_isGameOver = true;
 		PlayerPrefs.DeleteKey("continue");
 		SaveManager.Instance.Save();
 	}

@@ -5,7 +5,13 @@ using UnityEngine;
 /// The scene object that holds every prefab, clip and font the game instantiates or plays.
 /// </summary>
 public class PrefabManager : MonoBehaviour {
-	public static PrefabManager Instance { get; private set; }
+	private static PrefabManager _instance;
+
+	public static PrefabManager Instance {
+		get {
+			return _instance;
+		}
+	}
 
 	public GameObject BattleDialog;
 	public GameObject BouncingGoText;
@@ -49,6 +55,6 @@ public class PrefabManager : MonoBehaviour {
 	public List<GameObject> Particles;
 
 	void Awake() {
-		Instance = this;
+		_instance = this;
 	}
 }

@@ -59,7 +59,7 @@ public class AbilityTests : GameTest {
 		Assert.Equal(new[] { 2, 11, 5 }, new[] { h.Health, h.MaxHealth, h.Attack });
 		Assert.True(((MonsterModel)back[1]).HasKey);
 		Assert.Equal(0, back[1].Health);
-		Assert.True(((PotionModel)back[2]).IsUsed);
+		Assert.Equal(0, back[2].Health);
 		Assert.True(((TentModel)back[3]).IsExhausted);
 	}
 
@@ -87,6 +87,19 @@ public class AbilityTests : GameTest {
 		Do("tile 1");
 		Do("AttackButton");
 		Assert.Single(Social.Reports, r => r.StartsWith("score"));
+	}
+
+	[Fact]
+	public void AFighterFelledByADyingMonstersBlastLeavesThePartyToo() {
+		Begin("adventurer", "priest", "hunter");
+		UnitModel hunter = Party[2];
+		Reveal<ZombieModel>(0, "zombie").Health = 1;
+		Party[0].Health = 1;
+		Party[1].Health = 1;
+		Do("tile 0");
+		Do("AttackButton");
+		Assert.Equal(new[] { hunter }, Party);
+		Assert.Same(hunter, Game.CurrentLeader);
 	}
 
 	[Fact]

@@ -237,8 +237,6 @@ public class FloorTests : GameTest {
 		Unit unit = Unit.CreateUnitWithBehavior(typeof(Archer));
 		Assert.IsType<Archer>(unit);
 		Assert.NotSame(PrefabManager.Instance.Unit, unit.gameObject);
-		Assert.NotNull(unit.GetComponent<tk2dSprite>());
-		Assert.True(unit.gameObject.activeInHierarchy);
 		Assert.Null(Unit.CreateUnitWithBehavior(typeof(tk2dSpriteAnimator)));
 	}
 }

@@ -172,7 +172,7 @@ public class PartyTests : GameTest {
 		Do("tile " + tile);
 		Do("CancelButton");
 		Assert.Empty(Dialogs<PotionDialog>());
-		Assert.False(potion.IsUsed);
+		Assert.Equal(1, potion.Health);
 		Do("tile " + tile);
 		Assert.Single(Dialogs<PotionDialog>());
 		Do("party 1");

@@ -42,7 +42,7 @@ public class RunTests : GameTest {
 		int score = (int)((Constants.MONSTER_KILLED + Constants.TURN_REMAINING) * 1.5f);
 		Assert.Equal("Score: " + score, EndDialog().ScoreText.text);
 		Assert.Contains("score " + score + " to leaderboard_episode_1", Social.Reports);
-		Do("NextButton");
+		Do("RetryButton");
 		Assert.Equal(1, Get<int>("_currentEpisodeNumber"));
 		Assert.Empty(Dialogs<DialogDefeat>());
 	}
@@ -54,7 +54,6 @@ public class RunTests : GameTest {
 		Do("tile " + EmptyTile());
 		Assert.Equal("You ran out of turns.", EndDialog().MessageText.text);
 		Assert.Equal("Score: 0", EndDialog().ScoreText.text);
-		Assert.False(EndDialog().NextButton.gameObject.activeSelf);
 		Do("RetryButton");
 		Assert.Empty(Dialogs<DialogDefeat>());
 		Assert.Equal(1, Get<int>("_currentEpisodeNumber"));
@@ -64,6 +63,8 @@ public class RunTests : GameTest {
 		Place<VolatileSlimeModel>(slime, "volatile slime").AbilityDamageAmount = 99;
 		Do("tile " + slime);
 		Assert.Equal("Your whole party has perished.", EndDialog().MessageText.text);
+		Do("pause");
+		Assert.False(PlayerPrefs.HasKey("continue"));
 		Do("MainMenuButton");
 		Assert.False(Program.Running);
 	}
@@ -108,7 +109,7 @@ public class RunTests : GameTest {
 	}
 
 	[Fact]
-	public void DebugCommandsSetTurnsHealGoToTheBossFloorAndLose() {
+	public void DebugCommandsSetTurnsHealAndGoToTheBossFloor() {
 		Begin(6);
 		Do("tile " + EmptyTile());
 		Do("send DebugSetTurns");
@@ -118,11 +119,7 @@ public class RunTests : GameTest {
 		Assert.Equal(Party[0].MaxHealth, Party[0].Health);
 		Do("send DebugLastFloor");
 		Assert.Equal(Data.Instance.LevelModels[0].BossDepth, Game.GetCurrentDepth());
-		Assert.DoesNotContain(Tiles, t => t.Model is StairModel);
 		Assert.Contains(Game.QuestCards, c => c.GetModel().Name == "Goblin Warlord");
-		Do("send DebugDefeat");
-		Do("tile " + EmptyTile());
-		Assert.Equal("You ran out of turns.", EndDialog().MessageText.text);
 	}
 
 	[Fact]

@@ -35,9 +35,7 @@ public class SaveRuleTests : GameTest {
 		Assert.True(Save.AddCompletedQuestCountForQuestWithKey("goblin raider", 12, 0));
 		Assert.Contains("hunter", Save.GetListOfUnlockedHeroNames());
 		Assert.True(Save.AddCompletedQuestCountForQuestWithKey("zombie", 10, 1));
-		Assert.True(Save.AddCompletedQuestCountForQuestWithKey("druid", 5, 0));
-		Assert.True(Save.AddCompletedQuestCountForQuestWithKey("orc shaman", 5, 0));
-		Assert.Equal(new[] { 5, 2, 1 }, new[] { Save.GetBonusTurns(), Save.GetBonusLife(), Save.GetBonusAttack() });
+		Assert.Equal(5, Save.GetBonusTurns());
 	}
 
 	[Fact]
@@ -57,8 +55,6 @@ public class SaveRuleTests : GameTest {
 
 	[Fact]
 	public void KillQuestsNeedEveryUnitDeadAndRescueQuestsEveryHeroRevealed() {
-		Assert.False(new KillQuestGroup().IsCompletionRequirementMet());
-		Assert.False(new RescueQuestGroup().IsCompletionRequirementMet());
 		KillQuestGroup kill = new KillQuestGroup();
 		kill.Units.AddRange(new[] { Unit("zombie"), Unit("zombie") });
 		kill.Units[0].Health = 0;

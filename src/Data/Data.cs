@@ -90,7 +90,7 @@ public class Data {
 	}
 
 	public HeroModel HeroModelByName(string key) {
-		return AllModels.OfType<HeroModel>().FirstOrDefault(o => string.Equals(o.Key, key, StringComparison.OrdinalIgnoreCase));
+		return ModelByKey(key) as HeroModel;
 	}
 
 	public SideQuestModel SideQuestModelByKey(string key) {

@@ -5,6 +5,6 @@ using System.Linq;
 /// </summary>
 public class KillQuestGroup : QuestGroup {
 	public override bool IsCompletionRequirementMet() {
-		return Units.Count > 0 && Units.All(o => o.Health <= 0);
+		return Units.All(o => o.Health <= 0);
 	}
 }

@@ -5,6 +5,6 @@ using System.Linq;
 /// </summary>
 public class RescueQuestGroup : QuestGroup {
 	public override bool IsCompletionRequirementMet() {
-		return Units.Count > 0 && Units.All(o => (o as HeroModel).IsRevealed);
+		return Units.All(o => (o as HeroModel).IsRevealed);
 	}
 }

@@ -12,7 +12,6 @@ public class PotionModel : UnitModel {
 	public int HealAmount;
 	public int MaxHealthAmount;
 	public int AttackAmount;
-	public bool IsUsed;
 
 	public PotionModel() {
 		UnitType = UnitTypeEnum.Potion;
@@ -21,7 +20,7 @@ public class PotionModel : UnitModel {
 	}
 
 	public override void OnTap() {
-		if (!IsUsed) {
+		if (Health > 0) {
 			GameManager.Instance.PotionTapped(this);
 		}
 	}
@@ -30,7 +29,6 @@ public class PotionModel : UnitModel {
 		hero.ModifyMaxHp(MaxHealthAmount);
 		hero.Heal(HealAmount);
 		hero.ModifyAttack(AttackAmount);
-		IsUsed = true;
 		Health = 0;
 	}
 }

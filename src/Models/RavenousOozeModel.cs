@@ -1,7 +1,7 @@
 public class RavenousOozeModel : MonsterModel {
 	public override void RevealedBy(UnitModel hero) {
 		int bonus = GameManager.Instance.RavenousOozeBonusHealth();
-		MaxHealth += bonus;
-		Health += bonus;
+		ModifyMaxHp(bonus);
+		Heal(bonus);
 	}
 }

@@ -123,9 +123,6 @@ public class UnitModel {
 	public void InitWithJson(JSONNode json) {
 		foreach (FieldInfo field in GetType().GetFields()) {
 			JSONNode node = json[field.Name];
-			if (node == null) {
-				continue;
-			}
 			Type type = field.FieldType;
 			if (type == typeof(int[])) {
 				if (node.Count > 0) {

@@ -52,17 +52,22 @@ public class BattleDialog : BaseDialog {
 		UpdateUi();
 	}
 
+	/// <summary>
+	/// The exchange keeps its own fighter: a hero felled elsewhere in the meantime can put another
+	/// one in the dialog.
+	/// </summary>
 	IEnumerator StartExchange() {
 		IsLocked = true;
-		GameManager.Instance.Attack(_hero, _monster);
+		UnitModel hero = _hero;
+		GameManager.Instance.Attack(hero, _monster);
 		UpdateUi();
 		yield return new WaitForSeconds(0.4f);
 		if (_monster.Health > 0) {
-			GameManager.Instance.Attack(_monster, _hero);
+			GameManager.Instance.Attack(_monster, hero);
 			UpdateUi();
 		}
-		if (_hero.Health <= 0 || _monster.Health <= 0) {
-			GameManager.Instance.BattleAftermath(_hero, _monster);
+		if (hero.Health <= 0 || _monster.Health <= 0) {
+			GameManager.Instance.BattleAftermath(hero, _monster);
 			if (_monster.Health <= 0) {
 				Dismiss();
 				yield break;

@@ -10,7 +10,6 @@ public class DialogDefeat : BaseDialog {
 	public tk2dTextMesh ScoreText;
 	public tk2dTextMesh StatsText;
 	public tk2dUIItem RetryButton;
-	public tk2dUIItem NextButton;
 	public tk2dUIItem MainMenuButton;
 
 	public event EventHandler<NavigationArgs> Navigating;
@@ -27,9 +26,7 @@ public class DialogDefeat : BaseDialog {
 	void Start() {
 		LevelModel episode = Data.Instance.LevelModels[_episode];
 		TitleText.SetText((IsVictory ? "Victory! " : "Defeat! ") + "EPISODE_NUM_NAME".Localized(episode.Numeral, episode.Name));
-		NextButton.gameObject.SetActive(IsVictory && NextEpisodeIndex < Data.Instance.LevelModels.Count);
-		RetryButton.OnClick += () => StartEpisode(_episode);
-		NextButton.OnClick += () => StartEpisode(NextEpisodeIndex);
+		RetryButton.OnClick += () => StartEpisode(IsVictory ? NextEpisodeIndex : _episode);
 		MainMenuButton.OnClick += () => Navigate(Constants.SCENE_MAIN_MENU);
 	}
 

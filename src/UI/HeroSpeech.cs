@@ -6,14 +6,20 @@ using UnityEngine;
 /// The speech bubble; GameManager places it over the hero that speaks.
 /// </summary>
 public class HeroSpeech : MonoBehaviour {
-	public static HeroSpeech Instance { get; private set; }
+	private static HeroSpeech _instance;
+
+	public static HeroSpeech Instance {
+		get {
+			return _instance;
+		}
+	}
 
 	public tk2dTextMesh MessageText;
 
 	float _hideTime;
 
 	void Awake() {
-		Instance = this;
+		_instance = this;
 		transform.localScale = Vector3.zero;
 	}
 
