@@ -18,7 +18,12 @@ public static class Program {
 	public static void Main(string[] args) {
 		int episode = args.Length > 0 ? int.Parse(args[0]) : 0;
 		bool resume = args.Length > 1 && args[1] == "1";
-		Start(episode, resume, args.Length > 2 ? int.Parse(args[2]) : Environment.TickCount, args.Length > 3 ? args[3] : "game.prefs");
+		PlayerPrefs.FilePath = args.Length > 3 ? args[3] : "game.prefs";
+		if (resume && !PlayerPrefs.HasKey("continue")) {
+			Console.WriteLine("There is no saved run to continue.");
+			return;
+		}
+		Start(episode, resume, args.Length > 2 ? int.Parse(args[2]) : Environment.TickCount, PlayerPrefs.FilePath);
 		Run(5f);
 		Console.WriteLine(Screen());
 		string line;
