@@ -10,10 +10,6 @@ namespace UnityEngine {
 			this.x = x;
 			this.y = y;
 		}
-
-		public override string ToString() {
-			return string.Format("({0:F1}, {1:F1})", x, y);
-		}
 	}
 
 	public struct Vector3 {
@@ -41,10 +37,6 @@ namespace UnityEngine {
 		public override int GetHashCode() {
 			return HashCode.Combine(x, y, z);
 		}
-
-		public override string ToString() {
-			return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z);
-		}
 	}
 
 	public struct Color {
@@ -59,10 +51,6 @@ namespace UnityEngine {
 			this.b = b;
 			this.a = a;
 		}
-
-		public override string ToString() {
-			return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
-		}
 	}
 
 	public struct Rect {
@@ -76,10 +64,6 @@ namespace UnityEngine {
 			this.y = y;
 			this.width = width;
 			this.height = height;
-		}
-
-		public override string ToString() {
-			return string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
 		}
 	}
 
