@@ -909,6 +909,7 @@ public class GameManager : BaseManager {
 	// -------------------------------------------------------------------------------
 	public void DebugSetTurns() {
 		_timeRemaining = 99;
+		UpdateUi();
 	}
 
 	// -------------------------------------------------------------------------------
@@ -941,6 +942,7 @@ public class GameManager : BaseManager {
 		bool wasDeactivated = member.gameObject.activeSelf;
 		member.gameObject.SetActive(true);
 		member.SetDataModel(copiedModel);
+		member.gameObject.GetComponent<tk2dUIItem>().OnClickUIItem -= new Action<tk2dUIItem>(HandleOnClickUIItem);
 		member.gameObject.GetComponent<tk2dUIItem>().OnClickUIItem += new Action<tk2dUIItem>(HandleOnClickUIItem);
 		member.transform.localScale = Vector3.zero;
 		HOTween.To(member.transform, 0.4f, new TweenParms().Prop("localScale", new Vector3(1f ,1f ,1f)));
@@ -1269,10 +1271,10 @@ public class GameManager : BaseManager {
 	// -------------------------------------------------------------------------------
 	public void DoHeroDeath(HeroModel hero) {
 		// lock does nothing useful on one thread; what matters is that a living hero is made
-		// leader before the dead one is removed.
+		// leader before the dead leader is removed.
 		lock (_party) {
 			foreach (UnitModel model in _party) {
-				if (model.Health > 0) {
+				if (hero == CurrentLeader && model.Health > 0) {
 					// The battle dialog is told about the new hero before leadership changes.
 					if (_battleDialog != null) {
 						_battleDialog.UpdateHero(model, true);
@@ -1549,9 +1551,7 @@ public class GameManager : BaseManager {
 	// CheckTimeDefeatCondition
 	// -------------------------------------------------------------------------------
 	private void CheckTimeDefeatCondition() {
-		// Can fire more than once if turns keep dropping after zero, since nothing here stops
-		// further reveals.
-		if (_timeRemaining <= 0) {
+		if (_timeRemaining <= 0 && !_isGameOver) {
 			DialogDefeat defeatDialog = (Instantiate(PrefabManager.Instance.DefeatDialog) as GameObject).GetComponent<DialogDefeat>();
 			defeatDialog.SetScore(CalculateScore(false), _heroesRescued, _monstersKilled, _questsCompleted, _timeRemaining);
 			defeatDialog.Setup(_currentEpisodeNumber);
@@ -2200,6 +2200,7 @@ public class GameManager : BaseManager {
 	// -------------------------------------------------------------------------------
 	public void DebugDefeat() {
 		_timeRemaining = 1;
+		UpdateUi();
 	}
 	
 	// -------------------------------------------------------------------------------

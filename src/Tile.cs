@@ -109,9 +109,9 @@ public class Tile : MonoBehaviour {
             {
                 Unit.SetActive(true);
                 Unit.PlayAnimation(Model.AnimationName);
-                // Rescued heroes stay hidden even on a revealed tile; this check has to come after
-                // the animation call that reactivates the unit.
-                if(Model is HeroModel && (Model as HeroModel).IsRescued) {
+                // Rescued heroes and spent tents stay hidden even on a revealed tile; this check has
+                // to come after the animation call that reactivates the unit.
+                if((Model is HeroModel && (Model as HeroModel).IsRescued) || (Model is TentModel && (Model as TentModel).IsExhausted)) {
                     Unit.SetActive(false);
                     print("i'm rescued");
                 }

@@ -103,6 +103,21 @@ public class AbilityTests : GameTest {
 	}
 
 	[Fact]
+	public void AHeroFelledBesideTheFighterLeavesTheLeaderInPlace() {
+		Begin("adventurer", "priest", "paladin");
+		UnitModel paladin = Party[2];
+		Do("party 2");
+		Do("MakeLeaderButton");
+		Reveal<ZombieModel>(0, "zombie").Health = 1;
+		Party[1].Health = 1;
+		Do("tile 0");
+		Do("AttackButton");
+		Assert.Equal(2, Party.Count);
+		Assert.Same(paladin, Game.CurrentLeader);
+		Assert.True(Game.PartyMemberInfo[2].LeaderMark.activeSelf);
+	}
+
+	[Fact]
 	public void RevealedMonstersActOnTheParty() {
 		Begin("paladin", "adventurer", "priest");
 		int turns = TurnsLeft;

@@ -29,13 +29,14 @@ public class PartyTests : GameTest {
 		return Tiles[tile].Unit.GetComponent<tk2dSprite>().color.r < 1f;
 	}
 
-	void StartBattle(int health, int attack) {
+	MonsterModel StartBattle(int health, int attack) {
 		int tile = EmptyTile;
 		MonsterModel monster = Place<MonsterModel>(tile, "ravenous ooze");
 		Do("tile " + tile);
 		monster.Health = health;
 		monster.Attack = attack;
 		Do("tile " + tile);
+		return monster;
 	}
 
 	string RevealRescue() {
@@ -141,6 +142,30 @@ public class PartyTests : GameTest {
 	}
 
 	[Fact]
+	public void AHeroJoiningInAFallenHerosSlotTakesOnePotionPerTap() {
+		StartQuiet();
+		PlayerPrefs.SetInt(Constants.TUTORIAL_BATTLE_COMPLETE, 1);
+		Do("party 2");
+		Do("MakeLeaderButton");
+		MonsterModel monster = StartBattle(100, 100);
+		Do("AttackButton");
+		monster.Health = 1;
+		monster.Attack = 0;
+		Do("AttackButton");
+		string name = RevealRescue();
+		Do("JoinButton");
+		UnitModel hero = Game.PartyMemberInfo[2].DataModel;
+		Assert.Equal(name, hero.Name);
+		int attack = hero.Attack;
+		int tile = EmptyTile;
+		Place<PotionModel>(tile, "strength potion");
+		Do("tile " + tile);
+		Do("tile " + tile);
+		Do("party 2");
+		Assert.Equal(attack + 1, hero.Attack);
+	}
+
+	[Fact]
 	public void FullPartyReplacesTheTappedMemberAndDismissLetsTheHeroGo() {
 		StartQuiet();
 		Game.HeroJoined(Data.Instance.ModelByKey("mage"));
@@ -206,5 +231,8 @@ public class PartyTests : GameTest {
 		Assert.False(Tiles[tile].Unit.activeSelf);
 		Do("tile " + tile);
 		Assert.Empty(Dialogs<CampDialog>());
+		Do("pause");
+		Start(0, true);
+		Assert.False(Tiles[tile].Unit.activeSelf);
 	}
 }

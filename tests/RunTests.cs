@@ -51,7 +51,12 @@ public class RunTests : GameTest {
 	public void OutOfTurnsOrHeroesLosesThenRetryOrMainMenu() {
 		Begin(2, 1);
 		Do("send DebugDefeat");
-		Do("tile " + EmptyTile());
+		Assert.Equal("1", Game.TimerText.text);
+		int ice = EmptyTile();
+		Place<MonsterModel>(ice, "ice elemental");
+		Do("tile " + ice);
+		Assert.Single(EngineLoop.Objects, o => o.name == "DefeatDialog(Clone)");
+		Assert.Single(Social.Reports, r => r.StartsWith("score"));
 		Assert.Equal("You ran out of turns.", EndDialog().MessageText.text);
 		Assert.Equal("Score: 0", EndDialog().ScoreText.text);
 		Do("RetryButton");
@@ -114,6 +119,7 @@ public class RunTests : GameTest {
 		Do("tile " + EmptyTile());
 		Do("send DebugSetTurns");
 		Assert.Equal(99, TurnsLeft);
+		Assert.Equal("99", Game.TimerText.text);
 		Party[0].Health = 1;
 		Do("send DebugHealAll");
 		Assert.Equal(Party[0].MaxHealth, Party[0].Health);
