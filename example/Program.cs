@@ -96,6 +96,9 @@ public static class Program {
 		string verb = words[0].ToLowerInvariant();
 		string arg = words.Length > 1 ? words[1] : string.Empty;
 		float settle = SettleTime;
+		if ((verb == "tile" || verb == "quest" || verb == "options") && Find<BaseDialog>().Any(d => d.GetComponentsInChildren<tk2dUIItem>().Length > 0)) {
+			return "A dialog is open: answer it with one of its buttons first.";
+		}
 		if (verb == "tile") {
 			Tiles()[int.Parse(arg)].GetComponent<tk2dUIItem>().SimulateClick();
 		} else if (verb == "party") {

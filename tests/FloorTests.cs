@@ -63,26 +63,28 @@ public class FloorTests : GameTest {
 
 	[Fact]
 	public void EachRevealShowsWhatItFindsAndItsTutorialOnce() {
-		Start();
+		Start(0, false, 1, Constants.TUTORIAL_MONSTER_DISCOVERED, Constants.TUTORIAL_HERO_DISCOVERED, Constants.TUTORIAL_STAIRS_DISCOVERED, Constants.TUTORIAL_CAMPSITE, Constants.TUTORIAL_CHANGE_LEADER, Constants.TUTORIAL_VIEW_QUEST_INFO, Constants.TUTORIAL_COMPLETE);
 		UnitModel leader = Game.CurrentLeader;
 		SpiderModel spider = Place<SpiderModel>(0, "spider");
 		Place<SpiderModel>(1, "spider");
 		Place<HeroModel>(2, "druid");
-		foreach (int tile in new[] { 0, 1, 2, 8, 24 }) {
-			Do("tile " + tile);
+		string[] pages = { Constants.TUTORIAL_MONSTER_DISCOVERED_CONTENT1, null, Constants.TUTORIAL_HERO_DISCOVERED_CONTENT1, Constants.TUTORIAL_STAIRS_DISCOVERED_CONTENT1, Constants.TUTORIAL_CAMPSITE_CONTENT1 };
+		int[] tiles = { 0, 1, 2, 8, 24 };
+		for (int i = 0; i < tiles.Length; i++) {
+			Do("tile " + tiles[i]);
+			Assert.Equal(pages[i] == null ? new string[0] : new[] { pages[i] }, Tutorials);
+			ReadTutorials();
 		}
 		Assert.Equal(Constants.TURNS_GIVEN - 3, TurnsLeft);
 		Assert.Equal(leader.MaxHealth - 2 * spider.AbilityDamageAmount, leader.Health);
 		Assert.Equal(1, Get<int>("_heroesRescued"));
 		Assert.Single(Locks(Tiles[8]));
-		foreach (string page in new[] { Constants.TUTORIAL_MONSTER_DISCOVERED_CONTENT1, Constants.TUTORIAL_HERO_DISCOVERED_CONTENT1, Constants.TUTORIAL_STAIRS_DISCOVERED_CONTENT1, Constants.TUTORIAL_CAMPSITE_CONTENT1 }) {
-			Assert.Single(Tutorials, page);
-		}
 		int next = 3;
 		foreach (string page in new[] { Constants.TUTORIAL_CHANGE_LEADER_CONTENT1, Constants.TUTORIAL_VIEW_QUEST_INFO_CONTENT1, Constants.TUTORIAL_COMPLETE_CONTENT1 }) {
 			Set("_timeRemaining", 131 - 15 * next);
 			Do("tile " + next++);
-			Assert.Equal(page, Tutorials.Last());
+			Assert.Equal(new[] { page }, Tutorials);
+			ReadTutorials();
 		}
 	}
 

@@ -14,9 +14,33 @@ using Xunit;
 public abstract class GameTest : IDisposable {
 	protected readonly string PrefsFile = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid() + ".prefs");
 
-	protected void Start(int episode = 0, bool resume = false, int seed = 1) {
+	/// <summary>
+	/// Starts a run as a player who has seen every tutorial but the ones given, and answers the
+	/// goal dialog when no tutorial covers it.
+	/// </summary>
+	protected void Start(int episode = 0, bool resume = false, int seed = 1, params string[] tutorials) {
+		PlayerPrefs.FilePath = PrefsFile;
+		foreach (FieldInfo f in typeof(Constants).GetFields().Where(f => f.Name.StartsWith("TUTORIAL_") && !f.Name.Contains("CONTENT"))) {
+			PlayerPrefs.SetInt((string)f.GetValue(null), 1);
+		}
+		foreach (string tutorial in tutorials) {
+			PlayerPrefs.DeleteKey(tutorial);
+		}
+		PlayerPrefs.Save();
 		Program.Start(episode, resume, seed, PrefsFile);
 		Run(5f);
+		if (Dialogs<GoalDialog>().Any()) {
+			Do("OkButton");
+		}
+	}
+
+	/// <summary>
+	/// Reads the open tutorials to the end, as a player must before tapping the field again.
+	/// </summary>
+	protected void ReadTutorials() {
+		while (Dialogs<TutorialDialog>().Any()) {
+			Do("NextButton");
+		}
 	}
 
 	protected GameManager Game {

@@ -10,13 +10,6 @@ using Xunit;
 /// (leader), Paladin, Priest.
 /// </summary>
 public class PartyTests : GameTest {
-	void StartQuiet() {
-		Start(0, false, 1);
-		foreach (string key in new[] { Constants.TUTORIAL_MONSTER_DISCOVERED, Constants.TUTORIAL_HERO_DISCOVERED, Constants.TUTORIAL_CAMPSITE, Constants.TUTORIAL_PARTY_FULL }) {
-			PlayerPrefs.SetInt(key, 1);
-		}
-	}
-
 	List<QuestGroup> Quests {
 		get { return Get<List<QuestGroup>>("_quests"); }
 	}
@@ -49,7 +42,7 @@ public class PartyTests : GameTest {
 
 	[Fact]
 	public void BattleKillsTheMonsterThenChecksQuestsAndTeaches() {
-		StartQuiet();
+		Start(0, false, 1, Constants.TUTORIAL_BATTLE_COMPLETE);
 		KillQuestGroup quest = Quests.OfType<KillQuestGroup>().First(q => q.BaseUnit.Key == "ravenous ooze");
 		quest.Units.Skip(1).ToList().ForEach(u => u.Health = 0);
 		UnitModel ooze = quest.Units[0];
@@ -78,8 +71,7 @@ public class PartyTests : GameTest {
 
 	[Fact]
 	public void FallenHeroGivesWayAndTheLastOneEndsInOneDefeat() {
-		StartQuiet();
-		PlayerPrefs.SetInt(Constants.TUTORIAL_BATTLE_COMPLETE, 1);
+		Start();
 		List<UnitModel> heroes = Party.ToList();
 		StartBattle(100, 100);
 		Do("AttackButton");
@@ -99,7 +91,7 @@ public class PartyTests : GameTest {
 
 	[Fact]
 	public void MakeLeaderMovesTheLeaderMark() {
-		StartQuiet();
+		Start();
 		Do("party 0");
 		Assert.False(Dialogs<DialogChooseLeader>().Single().MakeLeaderButton.gameObject.activeSelf);
 		Do("CloseButton");
@@ -114,7 +106,7 @@ public class PartyTests : GameTest {
 
 	[Fact]
 	public void InBattleATapSwapsTheFighterUnlessTheExchangeIsLocked() {
-		StartQuiet();
+		Start();
 		StartBattle(100, 1);
 		Do("party 1");
 		Assert.Same(Party[1], Game.CurrentLeader);
@@ -130,7 +122,7 @@ public class PartyTests : GameTest {
 
 	[Fact]
 	public void RescuedGroupJoinsTheParty() {
-		StartQuiet();
+		Start();
 		string name = RevealRescue();
 		Assert.True(Game.QuestCards[Quests.FindIndex(q => q is RescueQuestGroup)].DoneMark.activeSelf);
 		Assert.True(Dialogs<JoinPartyDialog>().Single().JoinButton.gameObject.activeSelf);
@@ -143,8 +135,7 @@ public class PartyTests : GameTest {
 
 	[Fact]
 	public void AHeroJoiningInAFallenHerosSlotTakesOnePotionPerTap() {
-		StartQuiet();
-		PlayerPrefs.SetInt(Constants.TUTORIAL_BATTLE_COMPLETE, 1);
+		Start();
 		Do("party 2");
 		Do("MakeLeaderButton");
 		MonsterModel monster = StartBattle(100, 100);
@@ -167,7 +158,7 @@ public class PartyTests : GameTest {
 
 	[Fact]
 	public void FullPartyReplacesTheTappedMemberAndDismissLetsTheHeroGo() {
-		StartQuiet();
+		Start();
 		Game.HeroJoined(Data.Instance.ModelByKey("mage"));
 		string name = RevealRescue();
 		Assert.False(Dialogs<JoinPartyDialog>().Single().JoinButton.gameObject.activeSelf);
@@ -177,7 +168,7 @@ public class PartyTests : GameTest {
 		Assert.Same(Party[0], Game.PartyMemberInfo[0].DataModel);
 		Assert.Empty(Dialogs<JoinPartyDialog>());
 
-		StartQuiet();
+		Start();
 		RevealRescue();
 		Do("DismissButton");
 		Assert.Empty(Dialogs<JoinPartyDialog>());
@@ -188,7 +179,7 @@ public class PartyTests : GameTest {
 
 	[Fact]
 	public void PotionGoesToTheTappedHeroOnce() {
-		StartQuiet();
+		Start();
 		int tile = EmptyTile;
 		PotionModel potion = Place<PotionModel>(tile, "vitality potion");
 		UnitModel hero = Party[1];
@@ -211,7 +202,7 @@ public class PartyTests : GameTest {
 
 	[Fact]
 	public void CampHealsThePartyForTenTurnsAndCancelLeavesAll() {
-		StartQuiet();
+		Start();
 		int tile = TileWith(m => m is TentModel);
 		Do("tile " + tile);
 		Party[0].Health = 1;

@@ -1,21 +1,14 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class RunTests : GameTest {
-	/// <summary>
-	/// Starts with every tutorial already seen, so no tutorial covers the dialog under test.
-	/// </summary>
 	void Begin(int seed, int episode = 0, string pref = null) {
-		PlayerPrefs.FilePath = PrefsFile;
-		foreach (FieldInfo f in typeof(Constants).GetFields().Where(f => f.Name.StartsWith("TUTORIAL_"))) {
-			PlayerPrefs.SetInt((string)f.GetValue(null), 1);
-		}
 		if (pref != null) {
+			PlayerPrefs.FilePath = PrefsFile;
 			PlayerPrefs.SetInt(pref, 1);
+			PlayerPrefs.Save();
 		}
-		PlayerPrefs.Save();
 		Start(episode, false, seed);
 	}
 
@@ -64,6 +57,7 @@ public class RunTests : GameTest {
 		Assert.Equal(1, Get<int>("_currentEpisodeNumber"));
 		Assert.Equal(Constants.TURNS_GIVEN, TurnsLeft);
 		Run(2f);
+		Do("OkButton");
 		int slime = EmptyTile();
 		Place<VolatileSlimeModel>(slime, "volatile slime").AbilityDamageAmount = 99;
 		Do("tile " + slime);
@@ -92,10 +86,11 @@ public class RunTests : GameTest {
 
 	[Fact]
 	public void OptionsToggleSoundAndMusicResumeAndLeave() {
-		Begin(4);
+		Start(0, false, 4, Constants.TUTORIAL_TAP_TO_EXPLORE);
 		AudioSource music = Game.GetComponent<AudioSource>();
 		Do("escape");
 		Assert.Empty(Dialogs<OptionsDialog>());
+		ReadTutorials();
 		Do("OkButton");
 		Do("escape");
 		Assert.False(music.isPlaying);

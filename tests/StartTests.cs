@@ -18,5 +18,7 @@ public class StartTests : GameTest {
 		Assert.Equal(3, Party.Count);
 		Assert.Same(Party[0], Game.CurrentLeader);
 		Assert.Equal("Tap tiles to explore", Dialogs<TutorialDialog>().Single().ContentText.text);
+		Assert.StartsWith("A dialog is open", Do("tile 0"));
+		Assert.False(Tiles[0].IsRevealed);
 	}
 }
