@@ -23,6 +23,10 @@ public static class Program {
 			Console.WriteLine("There is no saved run to continue.");
 			return;
 		}
+		if (!resume && (episode < 0 || episode >= Data.Instance.LevelModels.Count)) {
+			Console.WriteLine("There is no episode " + episode + ". The episodes are: " + string.Join(", ", Data.Instance.LevelModels.Select((l, i) => i + " (" + l.Numeral + ": " + l.Name + ")")) + ".");
+			return;
+		}
 		Start(episode, resume, args.Length > 2 ? int.Parse(args[2]) : Environment.TickCount, PlayerPrefs.FilePath);
 		Run(5f);
 		Console.WriteLine(Screen());
@@ -98,6 +102,9 @@ public static class Program {
 		float settle = SettleTime;
 		if ((verb == "tile" || verb == "quest" || verb == "options") && Find<BaseDialog>().Any(d => d.GetComponentsInChildren<tk2dUIItem>().Length > 0)) {
 			return "A dialog is open: answer it with one of its buttons first.";
+		}
+		if ((verb == "tile" || verb == "quest" || verb == "options") && EngineLoop.Objects.Any(o => o.activeInHierarchy && o.name == PrefabManager.Instance.FullScreenBlack.name + "(Clone)")) {
+			return "The party is resting: wait until the screen comes back.";
 		}
 		if (verb == "tile") {
 			Tiles()[int.Parse(arg)].GetComponent<tk2dUIItem>().SimulateClick();

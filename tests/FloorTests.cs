@@ -89,6 +89,18 @@ public class FloorTests : GameTest {
 	}
 
 	[Fact]
+	public void ADialogShownInTheLastFrameHasStartedBeforeTheScreenOrATap() {
+		Program.Start(0, false, 1, PrefsFile);
+		Run(5f);
+		foreach (string command in "NextButton,OkButton,tile 14,NextButton,NextButton,tile 16,party 1,MakeLeaderButton,tile 14,AttackButton,AttackButton,AttackButton".Split(',')) {
+			Do(command);
+		}
+		Assert.StartsWith("Stairs are locked", Dialogs<TutorialDialog>().Single().ContentText.text);
+		Do("NextButton");
+		Assert.StartsWith("Some enemies will drop keys", Dialogs<TutorialDialog>().Single().ContentText.text);
+	}
+
+	[Fact]
 	public void TheLastMonsterDropsTheKeyThatUnlocksTheStairsToTheNextFloor() {
 		Start();
 		Do("tile 8");

@@ -214,12 +214,16 @@ public class PartyTests : GameTest {
 		Assert.Equal(1, Party[0].Health);
 		Assert.Equal(turns, TurnsLeft);
 		Do("tile " + tile);
+		int other = Tiles.FindIndex(t => !t.IsRevealed && t.Model == null);
 		Do("RestButton");
-		Assert.Single(EngineLoop.Objects, o => o.name == "FullScreenBlack(Clone)");
+		Assert.StartsWith("The party is resting", Do("tile " + other));
+		Assert.False(Tiles[other].IsRevealed);
 		Run(4f);
 		Assert.All(Party, h => Assert.Equal(h.MaxHealth, h.Health));
 		Assert.Equal(turns - Constants.TIME_TO_CAMP, TurnsLeft);
 		Assert.False(Tiles[tile].Unit.activeSelf);
+		Do("tile " + other);
+		Assert.True(Tiles[other].IsRevealed);
 		Do("tile " + tile);
 		Assert.Empty(Dialogs<CampDialog>());
 		Do("pause");

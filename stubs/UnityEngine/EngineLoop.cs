@@ -21,12 +21,7 @@ namespace UnityEngine {
 			Now += deltaTime;
 			Time.time = (float)Now;
 			Time.deltaTime = deltaTime;
-			foreach (MonoBehaviour mb in Behaviours()) {
-				if (!mb._started && Runs(mb)) {
-					mb._started = true;
-					Call(mb, "Start");
-				}
-			}
+			StartShown();
 			foreach (MonoBehaviour mb in Behaviours()) {
 				if (mb._started && Runs(mb)) {
 					Call(mb, "Update");
@@ -41,6 +36,17 @@ namespace UnityEngine {
 				DestroyNow(_doomed[i], true);
 			}
 			_doomed.Clear();
+			StartShown();
+		}
+
+		// What was shown during the frame starts before the frame is drawn or tapped.
+		static void StartShown() {
+			foreach (MonoBehaviour mb in Behaviours()) {
+				if (!mb._started && Runs(mb)) {
+					mb._started = true;
+					Call(mb, "Start");
+				}
+			}
 		}
 
 		public static void Reset() {
