@@ -100,11 +100,13 @@ public static class Program {
 		string verb = words[0].ToLowerInvariant();
 		string arg = words.Length > 1 ? words[1] : string.Empty;
 		float settle = SettleTime;
-		if ((verb == "tile" || verb == "quest" || verb == "options") && Find<BaseDialog>().Any(d => d.GetComponentsInChildren<tk2dUIItem>().Length > 0)) {
-			return "A dialog is open: answer it with one of its buttons first.";
-		}
-		if ((verb == "tile" || verb == "quest" || verb == "options") && EngineLoop.Objects.Any(o => o.activeInHierarchy && o.name == PrefabManager.Instance.FullScreenBlack.name + "(Clone)")) {
-			return "The party is resting: wait until the screen comes back.";
+		if (verb == "tile" || verb == "quest" || verb == "options") {
+			if (Find<BaseDialog>().Any(d => d.GetComponentsInChildren<tk2dUIItem>().Length > 0)) {
+				return "A dialog is open: answer it with one of its buttons first.";
+			}
+			if (EngineLoop.Objects.Any(o => o.activeInHierarchy && o.name == PrefabManager.Instance.FullScreenBlack.name + "(Clone)")) {
+				return "The party is resting: wait until the screen comes back.";
+			}
 		}
 		if (verb == "tile") {
 			Tiles()[int.Parse(arg)].GetComponent<tk2dUIItem>().SimulateClick();
