@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// Shows only the top dialog of the stack; older ones stay hidden until everything above them is
@@ -55,13 +56,15 @@ public class DialogManager : MonoBehaviour {
         dialog.OnDismissed();
         dialog.IsDismissing = false;
         
-        // Pop and destroy the top element.
+        // Take the dismissed dialog off the stack and destroy it. A dialog added during the
+        // animation lies above it and shows itself.
         if(destroy){
-            _dialogStack.Pop();
+            bool wasTop = _dialogStack.Peek() == dialog;
+            _dialogStack = new Stack<BaseDialog>(_dialogStack.Where(d => d != dialog).Reverse());
             Destroy(dialog.gameObject);
             
             // If theres another dialog on the stack, restore it
-            if(_dialogStack.Count > 0) {
+            if(wasTop && _dialogStack.Count > 0) {
                 yield return StartCoroutine(_dialogStack.Peek().StartShow());
             }
         }

@@ -1458,9 +1458,9 @@ public class GameManager : BaseManager {
 		total += Constants.HERO_RESCUED * _heroesRescued;
 		total += Constants.MONSTER_KILLED * _monstersKilled;
 		if (victory) {
-			// A win adds one fixed turn bonus and then multiplies by 1.5. For 100 points: (100 +
-			// bonus) * 1.5.
-			total += Constants.TURN_REMAINING;
+			// A win adds a bonus for each turn left and then multiplies by 1.5. For 100 points and
+			// 2 turns left: (100 + 2 * bonus) * 1.5.
+			total += Constants.TURN_REMAINING * _timeRemaining;
 			total = (int)(total * 1.5f);
 		}
 		

@@ -108,7 +108,10 @@ public class Tile : MonoBehaviour {
             if (Model != null)
             {
                 Unit.SetActive(true);
-                Unit.PlayAnimation(Model.AnimationName);
+                // A dead unit stays still, as UnitDied left it.
+                if(Model.Health > 0) {
+                    Unit.PlayAnimation(Model.AnimationName);
+                }
                 // Rescued heroes and spent tents stay hidden even on a revealed tile; this check has
                 // to come after the animation call that reactivates the unit.
                 if((Model is HeroModel && (Model as HeroModel).IsRescued) || (Model is TentModel && (Model as TentModel).IsExhausted)) {

@@ -34,7 +34,7 @@ public class FloorTests : GameTest {
 	/// turns and tallies.
 	/// </summary>
 	string State() {
-		return string.Join("|", Tiles.Select(t => t.IsRevealed + (t.Model == null ? "" : t.Model.ToJson().ToString()) + t.Unit.activeSelf + t.Unit.GetComponent<tk2dSprite>().color.r + Locks(t).Count))
+		return string.Join("|", Tiles.Select(t => t.IsRevealed + (t.Model == null ? "" : t.Model.ToJson().ToString()) + t.Unit.activeSelf + t.Unit.GetComponent<tk2dSprite>().color.r + t.Unit.GetComponent<tk2dSpriteAnimator>().IsPlaying + Locks(t).Count))
 			+ string.Join(",", Party.Select(h => h.ToJson().ToString())) + Party.IndexOf(Game.CurrentLeader)
 			+ string.Join(",", Get<List<QuestGroup>>("_quests").Select(q => q.AsJson().ToString()))
 			+ string.Join(",", Game.QuestCards.Select(c => c.GetModel().Name + c.DoneMark.activeSelf + c.IsValid))
@@ -223,6 +223,15 @@ public class FloorTests : GameTest {
 		Run(1f);
 		Assert.Equal(new[] { dialogs[1] }, Dialogs<BaseDialog>());
 		Assert.DoesNotContain(dialogs[2].gameObject, EngineLoop.Objects);
+		DialogManager.Instance.DismissCurrentDialog(true);
+		Run(0.1f);
+		BaseDialog added = (UnityEngine.Object.Instantiate(PrefabManager.Instance.MenuDialog) as GameObject).GetComponent<BaseDialog>();
+		DialogManager.Instance.AddDialog(added);
+		Run(1f);
+		Assert.Equal(new[] { added }, Dialogs<BaseDialog>());
+		DialogManager.Instance.DismissCurrentDialog(true);
+		Run(1f);
+		Assert.Equal(new[] { dialogs[0] }, Dialogs<BaseDialog>());
 		DialogManager.Instance.DismissCurrentDialog();
 		Run(1f);
 		Assert.Empty(Dialogs<BaseDialog>());

@@ -32,7 +32,7 @@ public class RunTests : GameTest {
 		Assert.Equal("New episode unlocked!", Dialogs<UnlockDialog>().Single().NameText.text);
 		Do("OkButton");
 		Assert.True(EndDialog().IsVictory);
-		int score = (int)((Constants.MONSTER_KILLED + Constants.TURN_REMAINING) * 1.5f);
+		int score = (int)((Constants.MONSTER_KILLED + Constants.TURN_REMAINING * TurnsLeft) * 1.5f);
 		Assert.Equal("Score: " + score, EndDialog().ScoreText.text);
 		Assert.Contains("score " + score + " to leaderboard_episode_1", Social.Reports);
 		Do("RetryButton");
