@@ -123,19 +123,19 @@ public class GameManager : BaseManager {
 		// exactly.
 		string s = PlayerPrefs.GetString("continue");
 		print(s);
-		JSONNode binaryData = JSONNode.Parse(s);
+		JSONNode saveData = JSONNode.Parse(s);
 
 		_party = new List<UnitModel>();
 		_quests = new List<QuestGroup>();
 		_tiles = new List<GameObject>();
 
-		_timeRemaining = binaryData["_timeRemaining"].AsInt;
-		_currentEpisodeNumber = binaryData["_currentEpisodeNumber"].AsInt;
-		_currentLevel = binaryData["_currentLevel"].AsInt;
-		_haveKey = binaryData["_haveKey"].AsBool;
-		_heroesRescued = binaryData["_heroesRescued"].AsInt;
-		_monstersKilled = binaryData["_monstersKilled"].AsInt;
-		_questsCompleted = binaryData["_questsCompleted"].AsInt;
+		_timeRemaining = saveData["_timeRemaining"].AsInt;
+		_currentEpisodeNumber = saveData["_currentEpisodeNumber"].AsInt;
+		_currentLevel = saveData["_currentLevel"].AsInt;
+		_haveKey = saveData["_haveKey"].AsBool;
+		_heroesRescued = saveData["_heroesRescued"].AsInt;
+		_monstersKilled = saveData["_monstersKilled"].AsInt;
+		_questsCompleted = saveData["_questsCompleted"].AsInt;
 		_currentEpisode = Data.Instance.LevelModels[_currentEpisodeNumber];
 
 		_sideQuestsCompleted = new Dictionary<string, int>();
@@ -145,9 +145,9 @@ public class GameManager : BaseManager {
 		}
 		// Saved party order is kept, so the party slot at index i shows hero i. More than
 		// PartyMemberInfo.Count saved heroes would index past the slot list.
-		for (int i = 0; i < binaryData["_party"].Count; i++) {
-			UnitModel model = Data.Instance.HeroModelByName(binaryData["_party"][i]["Key"]).Copy();
-			model.InitWithJson(binaryData["_party"][i]);
+		for (int i = 0; i < saveData["_party"].Count; i++) {
+			UnitModel model = Data.Instance.HeroModelByName(saveData["_party"][i]["Key"]).Copy();
+			model.InitWithJson(saveData["_party"][i]);
 			_party.Add(model);
 			PartyMemberInfo[i].gameObject.SetActive(true);
 			PartyMemberInfo[i].SetDataModel(model);
@@ -156,7 +156,7 @@ public class GameManager : BaseManager {
 		// Centering is only needed when there are fewer than four heroes; four fill the row at
 		// their default places.
 		CenterPartyMembers(_party.Count < 4);
-		int leaderIndex = binaryData["_partyLeaderIndex"].AsInt;
+		int leaderIndex = saveData["_partyLeaderIndex"].AsInt;
 		// The leader is stored as an index into the party list, so the party must be rebuilt in
 		// saved order before this lookup.
 		MakeLeader(_party[leaderIndex]);
@@ -182,17 +182,17 @@ public class GameManager : BaseManager {
 				Tile tile = tileObject.GetComponent<Tile>();
 				// Tiles are saved row by row, so tile (xx, yy) is entry xx + yy * 5; for example
 				// (2, 3) is entry 17.
-				tile.IsRevealed = binaryData["_tiles"][xx + yy * 5]["revealed"].AsBool;
-				JSONNode d = binaryData["_tiles"][xx + yy * 5]["model"];
+				tile.IsRevealed = saveData["_tiles"][xx + yy * 5]["revealed"].AsBool;
+				JSONNode modelJson = saveData["_tiles"][xx + yy * 5]["model"];
 				// Empty tiles were saved with an empty string as model, so a missing Key marks a
 				// tile with no unit.
-				if (!string.IsNullOrEmpty(d["Key"])) {
-					print("attempting to load " + d["Key"]);
-					string key = d["Key"];
+				if (!string.IsNullOrEmpty(modelJson["Key"])) {
+					print("attempting to load " + modelJson["Key"]);
+					string key = modelJson["Key"];
 					// Key lookup ignores case. First() throws when no model has this key, which
 					// aborts the whole load.
 					UnitModel modelBase = Data.Instance.AllModels.Where(o => o.Key.ToLower().Equals(key.ToLower())).ToList().First().Copy();
-					modelBase.InitWithJson(d);
+					modelBase.InitWithJson(modelJson);
 					tile.SetModel(modelBase);
 
 					if (modelBase.EffectsPrefab != null) {
@@ -231,7 +231,7 @@ public class GameManager : BaseManager {
 			sprite.SwitchSprite("unit_lock");
 			sprite.gameObject.PutInFrontOf(tile.Unit.gameObject);
 		}
-		JSONNode sideQuests = binaryData["_sideQuestsCompleted"];
+		JSONNode sideQuests = saveData["_sideQuestsCompleted"];
 		for (int i=0; i < sideQuests.Count; i++) {
 			string key = sideQuests[i]["key"];
 			int value = sideQuests[i]["value"].AsInt;
@@ -241,8 +241,8 @@ public class GameManager : BaseManager {
 			print("kv = " + key + " " + value); 
 		}
 
-		for (int i = 0; i < binaryData["_quests"].Count; i++) {
-			JSONNode json = binaryData["_quests"][i];
+		for (int i = 0; i < saveData["_quests"].Count; i++) {
+			JSONNode json = saveData["_quests"][i];
 			QuestGroup quest = QuestGroup.FromJson(json);
 			// Quests save only unit ids; they are relinked to the live models on the tiles, so
 			// tiles must be loaded before quests.
@@ -317,42 +317,42 @@ public class GameManager : BaseManager {
 			return;
 		}
 
-		int mod = 0;
+		int partyIndex = 0;
 		foreach (UnitModel model in _party) {
-			json["_party"][mod] = model.ToJson();
-			mod++;
+			json["_party"][partyIndex] = model.ToJson();
+			partyIndex++;
 		}
 
 		// -1 when the leader is no longer in the party list; loading would then fail on the index.
 		int leaderIndex = _party.IndexOf(CurrentLeader);
 		json["_partyLeaderIndex"].AsInt = leaderIndex;
 
-		int sod = 0;
+		int tileIndex = 0;
 		foreach (GameObject o in _tiles) {
 			Tile tile = o.GetComponent<Tile>();
 			if (tile.Model != null) {
-				json["_tiles"][sod]["model"] = tile.Model.ToJson();
+				json["_tiles"][tileIndex]["model"] = tile.Model.ToJson();
 			} else {
 				// Empty tiles are written as an empty string so the load side sees no Key and
 				// leaves the tile empty.
-				json["_tiles"][sod]["model"] = string.Empty;
+				json["_tiles"][tileIndex]["model"] = string.Empty;
 			}
 
-			json["_tiles"][sod]["revealed"].AsBool = tile.IsRevealed;
-			sod++;
+			json["_tiles"][tileIndex]["revealed"].AsBool = tile.IsRevealed;
+			tileIndex++;
 		}
 
-		int qod = 0;
+		int questIndex = 0;
 		foreach (QuestGroup quest in _quests) {
-			json["_quests"][qod] = quest.AsJson();
-			qod++;
+			json["_quests"][questIndex] = quest.AsJson();
+			questIndex++;
 		}
 
-		int sqod = 0;
+		int sideQuestIndex = 0;
 		foreach (string key in _sideQuestsCompleted.Keys) {
-			json["_sideQuestsCompleted"][sqod]["key"] = key;
-			json["_sideQuestsCompleted"][sqod]["value"].AsInt = _sideQuestsCompleted[key];
-			sqod++;
+			json["_sideQuestsCompleted"][sideQuestIndex]["key"] = key;
+			json["_sideQuestsCompleted"][sideQuestIndex]["value"].AsInt = _sideQuestsCompleted[key];
+			sideQuestIndex++;
 		}
 
 		print(json.ToString());
@@ -772,9 +772,9 @@ public class GameManager : BaseManager {
 							UnitModel model = unit.Copy();
 							// Tile index is column plus five times row, offset by the chosen start
 							// cell.
-							Tile ttile = _tiles[((int)startCoord.x + x) + 5 * (y + (int)startCoord.y)].GetComponent<Tile>();
-							ttile.Model = model;
-							ttile.Unit.GetComponent<tk2dSprite>().SwitchSprite(model.SpriteName);
+							Tile formationTile = _tiles[((int)startCoord.x + x) + 5 * (y + (int)startCoord.y)].GetComponent<Tile>();
+							formationTile.Model = model;
+							formationTile.Unit.GetComponent<tk2dSprite>().SwitchSprite(model.SpriteName);
 							_quests[i].Units.Add(model);
 						}
 					}
@@ -1050,7 +1050,7 @@ public class GameManager : BaseManager {
 		// A potion dialog turns the tap into using the potion on that hero; the potion's tile is
 		// then cleared.
 		if (_potionDialog != null) {
-			// stap on potion
+			// tap on potion
 			PotionModel potion = _potionDialog.GetModel();
 			potion.UseOn(model as HeroModel);
 			TileWithModel(potion).UnitDied();
@@ -1301,12 +1301,12 @@ public class GameManager : BaseManager {
 		int monstersLeft = _tiles.Where(o => o.GetComponent<Tile>().Model != null && o.GetComponent<Tile>().Model.Health > 0 && o.GetComponent<Tile>().Model.UnitType == UnitTypeEnum.Monster).ToList().Count;
 		int monstersTotal = _tiles.Where(o => o.GetComponent<Tile>().Model != null && o.GetComponent<Tile>().Model.UnitType == UnitTypeEnum.Monster).ToList().Count;
 		print("monstersLeft: " + monstersLeft + " out of " + monstersTotal);
-		int diff = monstersTotal - monstersLeft;
+		int monstersDead = monstersTotal - monstersLeft;
 
-		// base2 = 100^(1/total), so base2^diff reaches 100 when every monster is dead. With 10
-		// monsters and 5 killed: base2 ≈ 1.585, power = 25 + 10 = 35, a 35% chance.
-		float base2 = Mathf.Pow(100f, 100f / monstersTotal / 100f);
-		float power = 5f * diff + Mathf.Pow(base2, diff);
+		// dropBase = 100^(1/total), so dropBase^monstersDead reaches 100 when every monster is
+		// dead. With 10 monsters and 5 killed: dropBase ≈ 1.585, power = 25 + 10 = 35, a 35% chance.
+		float dropBase = Mathf.Pow(100f, 100f / monstersTotal / 100f);
+		float power = 5f * monstersDead + Mathf.Pow(dropBase, monstersDead);
 
 		int roll = UnityEngine.Random.Range(0, 100);
 		print(power + " vs " + roll);
@@ -1502,9 +1502,9 @@ public class GameManager : BaseManager {
 		}
 
 		if (Application.platform == RuntimePlatform.Android) {
-			SocialWrapper.UnockAchievement(_currentEpisode.AndroidAchievementId, null);
+			SocialWrapper.UnlockAchievement(_currentEpisode.AndroidAchievementId, null);
 		} else if (Application.platform == RuntimePlatform.IPhonePlayer) {
-			SocialWrapper.UnockAchievement(_currentEpisode.iOSAchievementId, null);
+			SocialWrapper.UnlockAchievement(_currentEpisode.iOSAchievementId, null);
 		}
 
 		// GameEnd records side quests, posts the score and deletes the continue save.
@@ -1534,7 +1534,7 @@ public class GameManager : BaseManager {
 				SideQuestModel model = Data.Instance.SideQuestModelByKey(questKey);
 				UnlockDialog dialog = (Instantiate(PrefabManager.Instance.UnlockDialog) as GameObject).GetComponent<UnlockDialog>();
 				dialog.SetModel(model);
-				SocialWrapper.UnockAchievement(string.Empty, model);
+				SocialWrapper.UnlockAchievement(string.Empty, model);
 				DialogManager.Instance.AddDialog(dialog);
 			}
 		}
@@ -1568,17 +1568,15 @@ public class GameManager : BaseManager {
 	// CheckHeroDeathDefeatCondition
 	// -------------------------------------------------------------------------------
 	private void CheckHeroDeathDefeatCondition() {
-		bool isDefeated = false;
+		bool hasLivingHero = false;
 		foreach (UnitModel model in _party) {
 			if (model.Health > 0) {
-				// Despite its name, isDefeated is true when any hero still lives; defeat follows
-				// when it stays false.
-				isDefeated = true;
+				hasLivingHero = true;
 				break;
 			}
 		}
 		
-		if (!isDefeated) {
+		if (!hasLivingHero) {
 			if (_battleDialog != null) {
 				_battleDialog.Dismiss();
 			}
@@ -1751,11 +1749,10 @@ public class GameManager : BaseManager {
 	// -------------------------------------------------------------------------------
 	Vector2 TileCoordsForTile(Tile tile) {
 		int index = _tiles.IndexOf(tile.gameObject);
-		// Despite the names, xx is the row and yy the column; the return puts the column first as
-		// x.
-		int xx = index / 5;
-		int yy = index % 5;
-		return new Vector2(yy, xx);
+		// The column comes first, as x.
+		int row = index / 5;
+		int column = index % 5;
+		return new Vector2(column, row);
 	}
 
 	// -------------------------------------------------------------------------------
@@ -1927,15 +1924,15 @@ public class GameManager : BaseManager {
 	// -------------------------------------------------------------------------------
 	public void PirateKilledEnemy(PirateModel hero) {
 		// Only hidden potions qualify; the pirate reveals one at random.
-		List<GameObject> _potionTiles = _tiles.Where(o => o.GetComponent<Tile>().Model != null && !o.GetComponent<Tile>().IsRevealed && o.GetComponent<Tile>().Model.UnitType == UnitTypeEnum.Potion).ToList();
-		_potionTiles.Shuffle();
+		List<GameObject> potionTiles = _tiles.Where(o => o.GetComponent<Tile>().Model != null && !o.GetComponent<Tile>().IsRevealed && o.GetComponent<Tile>().Model.UnitType == UnitTypeEnum.Potion).ToList();
+		potionTiles.Shuffle();
 
-		if (_potionTiles.Count == 0) {
+		if (potionTiles.Count == 0) {
 			return;
 		}
 
-		_potionTiles[0].GetComponent<Tile>().RevealIfNotRevealed();
-		ShowBurstOnSprite(_potionTiles[0], "ui_pow");
+		potionTiles[0].GetComponent<Tile>().RevealIfNotRevealed();
+		ShowBurstOnSprite(potionTiles[0], "ui_pow");
 		this.PlaySound(PrefabManager.Instance.SoundImpactWet, 0.5f);
 	}	
 
@@ -1977,9 +1974,9 @@ public class GameManager : BaseManager {
 		ShowBurstOnSprite(member.gameObject, "ui_pow");
 		this.PlaySound(PrefabManager.Instance.SoundImpactWet, 0.5f);
 		CurrentLeader.TakeDamage(totem, 2);
-		List<UnitModel> ll = _party.Where(o => o.Health > 0).OrderBy(o => UnityEngine.Random.Range(0, 999)).ToList();
-		if (ll != null && ll.Count  > 0) {
-			ll.First().TakeDamage(totem, 2);
+		List<UnitModel> livingHeroes = _party.Where(o => o.Health > 0).OrderBy(o => UnityEngine.Random.Range(0, 999)).ToList();
+		if (livingHeroes != null && livingHeroes.Count  > 0) {
+			livingHeroes.First().TakeDamage(totem, 2);
 		}
 	}
 

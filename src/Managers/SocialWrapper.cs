@@ -7,7 +7,7 @@ public static class SocialWrapper {
 	/// <summary>
 	/// With an empty id the side quest's own achievement is reported.
 	/// </summary>
-	public static void UnockAchievement(string id, SideQuestModel sideQuest) {
+	public static void UnlockAchievement(string id, SideQuestModel sideQuest) {
 		if (string.IsNullOrEmpty(id)) {
 			id = sideQuest.AchievementId;
 		}
