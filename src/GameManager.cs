@@ -105,8 +105,7 @@ public class GameManager : BaseManager {
 			DialogManager.Instance.AddDialog((Instantiate(PrefabManager.Instance.MenuDialog) as GameObject).GetComponent<OptionsDialog>());
 		};
 		
-		GameObject prefab = _currentEpisode.ParticlePrefab;
-		Instantiate(prefab);
+		Instantiate(_currentEpisode.ParticlePrefab);
 
 		// Only a fresh run builds a new floor; a continued run already rebuilt its tiles, party
 		// and quests in LoadFromTemporarySave.
@@ -493,8 +492,7 @@ public class GameManager : BaseManager {
 				// list throws.
 				key = ordered[UnityEngine.Random.Range(0, ordered.Count)];
 			}
-			UnitModel model = Data.Instance.ModelByKey(key);
-			model = model.Copy();
+			UnitModel model = Data.Instance.ModelByKey(key).Copy();
 			// Save bonuses raise both current and maximum health so new heroes start at full
 			// health.
 			model.Health += SaveManager.Instance.GetBonusLife();
@@ -522,13 +520,6 @@ public class GameManager : BaseManager {
 	private void CenterPartyMembers(bool requiresCenter) {
 		if (!requiresCenter) {
 			return;
-		}
-
-		int activeCount = 0;
-		foreach (PartyMember partyMember in PartyMemberInfo) {
-			if (partyMember.gameObject.activeSelf) {
-				activeCount++;
-			}
 		}
 
 		// Spreads members 60 apart around x = 0. For three members: start at -60, giving -60, 0,
@@ -745,7 +736,6 @@ public class GameManager : BaseManager {
 			// This random tile is only printed; placement comes from the valid formation
 			// positions.
 			int startTile = UnityEngine.Random.Range(0,  _tiles.Count);
-			Tile tile = _tiles[startTile].GetComponent<Tile>();
 
 			print("tile " + startTile);
 
@@ -818,7 +808,7 @@ public class GameManager : BaseManager {
 				potionSet = potions.Where(o => (o as PotionModel).Rarity == PotionRarity.Epic).ToList();
 			}
 
-			UnitModel originalPot = (potionSet[UnityEngine.Random.Range(0, potionSet.Count)] as PotionModel).Copy() ;
+			UnitModel originalPot = potionSet[UnityEngine.Random.Range(0, potionSet.Count)].Copy();
 
 			Tile potionTile = GetRandomUnoccupiedTile();
 			potionTile.SetModel(originalPot);
@@ -1061,8 +1051,7 @@ public class GameManager : BaseManager {
 		if (_battleDialog != null) {
 			// During battle a tap switches leader, unless the battle has locked changes.
 			if (!_battleDialog.IsLocked) {
-				UnitModel unit = obj.GetComponent<PartyMember>().DataModel;
-				MakeLeader(unit);
+				MakeLeader(model);
 			}
 			return;
 		}
@@ -1352,9 +1341,6 @@ public class GameManager : BaseManager {
 	// StartBattleAftermath
 	// -------------------------------------------------------------------------------
 	public IEnumerator StartBattleAftermath(UnitModel hero, UnitModel monster) {
-		if (monster.Health <= 0) {
-
-		}
 		if (hero.Health <= 0) {
 			DoHeroDeath(hero as HeroModel);
 		} else {
@@ -1824,9 +1810,7 @@ public class GameManager : BaseManager {
 	// GetMonstersKilledForHunter
 	// -------------------------------------------------------------------------------
 	public int GetMonstersKilledForHunter(HunterModel hunter) {
-		int count = _tiles.Where(o => o.GetComponent<Tile>().Model != null && o.GetComponent<Tile>().Model.UnitType == UnitTypeEnum.Monster && !(o.GetComponent<Tile>().Model.Health > 0)).ToList().Count;
-
-		return count;
+		return _tiles.Where(o => o.GetComponent<Tile>().Model != null && o.GetComponent<Tile>().Model.UnitType == UnitTypeEnum.Monster && !(o.GetComponent<Tile>().Model.Health > 0)).ToList().Count;
 	}
 
 	// -------------------------------------------------------------------------------
@@ -1862,8 +1846,7 @@ public class GameManager : BaseManager {
 	// -------------------------------------------------------------------------------
 	public int CreepingMoldBonusDamage() {
 		// Counts every living revealed monster, not only mold.
-		int moldCount = _tiles.Where(o => o.GetComponent<Tile>().Model != null && o.GetComponent<Tile>().Model.UnitType == UnitTypeEnum.Monster && o.GetComponent<Tile>().IsRevealed && o.GetComponent<Tile>().Model.Health > 0).ToList().Count;
-		return moldCount;
+		return _tiles.Where(o => o.GetComponent<Tile>().Model != null && o.GetComponent<Tile>().Model.UnitType == UnitTypeEnum.Monster && o.GetComponent<Tile>().IsRevealed && o.GetComponent<Tile>().Model.Health > 0).ToList().Count;
 	}
 
 	// -------------------------------------------------------------------------------
@@ -1992,7 +1975,7 @@ public class GameManager : BaseManager {
 	// FungalStalkerBonusDamage
 	// -------------------------------------------------------------------------------
 	public int FungalStalkerBonusDamage(FungalStalkerModel model) {
-		Tile tile = TileWithModel(model).GetComponent<Tile>();
+		Tile tile = TileWithModel(model);
 		Vector2 coords = TileCoordsForTile(tile);
 
 		int result = 0;
@@ -2172,7 +2155,7 @@ public class GameManager : BaseManager {
 		foreach (UnitModel hero in _party) {
 			// Picks the member with the lowest health fraction. A member with zero max health
 			// would give a NaN ratio and never be picked.
-			float ratio = (float)hero.Health / (float)hero.MaxHealth;
+			float ratio = (float)hero.Health / hero.MaxHealth;
 			if (ratio < lowestHealth) {
 				lowestHealth = ratio;
 				lowestMember = hero;
