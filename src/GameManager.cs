@@ -898,7 +898,7 @@ public class GameManager : BaseManager {
 	// DebugSetTurns
 	// -------------------------------------------------------------------------------
 	public void DebugSetTurns() {
-		_timeRemaining = 99;
+		_timeRemaining = Constants.TURNS_GIVEN;
 		UpdateUi();
 	}
 
@@ -1447,7 +1447,7 @@ public class GameManager : BaseManager {
 			// A win adds a bonus for each turn left and then multiplies by 1.5. For 100 points and
 			// 2 turns left: (100 + 2 * bonus) * 1.5.
 			total += Constants.TURN_REMAINING * _timeRemaining;
-			total = (int)(total * 1.5f);
+			total = (int)(total * Constants.VICTORY_MULTIPLIER);
 		}
 		
 		return total;
